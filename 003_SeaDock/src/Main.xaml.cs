@@ -1,0 +1,325 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
+using System.Threading;
+using System.IO;
+using SOLLATRA.SeaTag.SeaLib.Tags;
+using SOLLATRA.SeaTag.SeaLib.Tags.UI;
+using SOLLATRA.SeaTag.SeaLib.Docks;
+using System.Timers;
+using SOLLATRA.SeaTag.SeaLib;
+using SOLLATRA.SeaTag.SeaLib.AutoUpdate;
+
+namespace SeaDock
+{
+    /// <summary>
+    /// Interaction logic for Main.xaml
+    /// </summary>
+    public partial class Main : Window
+    {
+        private const string updateUrl = "http://updates.example/seatag/SeaDockAutoUpdateLatest.xml";
+        
+        private System.Windows.Threading.DispatcherTimer idleTimer = new System.Windows.Threading.DispatcherTimer();
+
+        private delegate void UpdateTagStatus(object sender, opStateChangedEventArgs e);
+        private UpdateTagStatus TagStatusChangedHandler;
+        private delegate void DockChangedDelegate(object sender, EventArgs e);
+        private DockChangedDelegate DockChangedHandler;
+
+        private SOLLATRA.SeaTag.SeaLib.Docks.Protocol protocol = new Protocol();
+
+
+        /// <summary>
+        /// Main initializations
+        /// </summary>
+        public Main()
+        {
+            TagStatusChangedHandler = new UpdateTagStatus(TagStatusChanged);
+            DockChangedHandler = new DockChangedDelegate(DockChanged);
+
+            // make sure we have a Log Directory
+            if (!Directory.Exists(Log.DefaultLogFolder))
+                Directory.CreateDirectory(Log.DefaultLogFolder);
+
+            InitializeComponent();
+
+            if(SeaDock.Properties.Settings.Default.IsBeta)
+                this.Title = "SeaDock " + this.GetType().Assembly.GetName().Version.ToString() + " BETA";
+            else
+                this.Title = "SeaDock " + this.GetType().Assembly.GetName().Version.ToString();
+
+            addDockEvents();
+            ArgosConfig.data.radiosChanged += MissionSettings.updateArgosIDListSafe;
+
+            MyStatusBar.CancelButton.Click += new RoutedEventHandler(IOConnections.dockController.cancel);
+            MyStatusBar.Update(IOConnections.dockController.opState);
+            mainMenu.UpdateButtons(IOConnections.dockController.opState);
+
+            idleTimer.Tick += new System.EventHandler(idleTimerTick);
+            // 3 seconds == 3000
+            idleTimer.Interval = new TimeSpan(0, 0, 3);
+            idleTimer.Start();
+
+            CommandBinding closeCommandBinding = new CommandBinding(ApplicationCommands.Close, Exit, CloseCmdCanExecute);
+            this.CommandBindings.Add(closeCommandBinding);
+        }
+
+        /// <summary>
+        /// Looks for and install any updates
+        /// </summary>
+        private bool CheckForUpdate()
+        {
+            return AutoUpdateDialog.ShowIfUpdateAvailable(SeaDock.Properties.Settings.Default, updateUrl);
+        }
+
+        /// <summary>
+        /// Adds events to the dock
+        /// </summary>
+        private void addDockEvents()
+        {
+            IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(MyStatusBar.UpdateSafe);
+            IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(tagData.UpdateStatusSafe);
+            IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(tagConfig.UpdateStatusSafe);
+            IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(TagStatusChangedSafe);
+            IOConnections.dockController.dockChanged += new EventHandler<EventArgs>(DockChangedSafe);
+            IOConnections.dockController.connectProgressChanged += new EventHandler<opStateChangedEventArgs>(MyStatusBar.UpdateSafe);
+            IOConnections.dockController.dlProgressChanged +=new EventHandler<opStateChangedEventArgs>(MyStatusBar.UpdateSafe);
+            IOConnections.dockController.dlProgressChanged += new EventHandler<opStateChangedEventArgs>(UpdateTitle);
+            IOConnections.dockController.ulProgressChanged += new EventHandler<opStateChangedEventArgs>(UpdateTitle);
+            IOConnections.dockController.ulProgressChanged +=new EventHandler<opStateChangedEventArgs>(MyStatusBar.UpdateSafe);
+            IOConnections.dockController.tagChanged += new EventHandler<tagChangedEventArgs>(dockController_tagChanged);
+        }
+
+        /// <summary>
+        /// Exits the program.
+        /// </summary>
+        private void Exit(object target, ExecutedRoutedEventArgs e)
+        {
+            Exit();
+        }
+        /// <summary>
+        /// Exits the program.
+        /// </summary>
+        private void Exit()
+        {
+            mainMenu.Exit();
+            IOConnections.dockController.Stop();
+            ArgosConfig.Save();
+            ApplicationConfig.Save();
+            IOConnections.Close();
+
+            this.Close();
+        }
+
+        /// <summary>
+        /// Updates the title of the program while downloading or writing
+        /// </summary>
+        public void UpdateTitle(object sender, opStateChangedEventArgs e)
+        {
+            
+            int progress;
+
+            switch (IOConnections.dockController.opState)
+            {
+                case DockControl.OperationState.DOWNLOADING:
+                    progress = IOConnections.dockController.progress;
+                    if (progress != 0 && progress != 100)
+                        this.Title = "SeaDock (" + progress + "%) " + this.GetType().Assembly.GetName().Version.ToString();
+                    else
+                        this.Title = "SeaDock " + this.GetType().Assembly.GetName().Version.ToString();
+                    break;
+                case DockControl.OperationState.WRITING:
+                    progress = IOConnections.dockController.progress;
+                    if (progress != 0 && progress != 100)
+                        this.Title = "SeaDock (" + progress + "%) " + this.GetType().Assembly.GetName().Version.ToString();
+                    else
+                        this.Title = "SeaDock " + this.GetType().Assembly.GetName().Version.ToString();
+                    break;
+                default:
+                    this.Title = "SeaDock " + this.GetType().Assembly.GetName().Version.ToString();
+                    break;
+            }
+            
+        }
+
+        /// <summary>
+        /// Thead Safe method that Updates the UI when the dock changes
+        /// </summary>
+        public void DockChangedSafe(object sender, EventArgs e)
+        {
+            /// call the function marshaled to the correct thread
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, DockChangedHandler, this, new Object[] { e });
+        }
+
+        /// <summary>
+        /// Updates the UI when the dock changes
+        /// </summary>
+        public void DockChanged(object sender, EventArgs e)
+        {
+            // rebuild the dock control to reset values before reconnecting.
+            switch (IOConnections.dockController.dockType)
+            {
+                case DockControl.DockTypes.ZOCKET:
+                    IOConnections.dockController = new ZDockControl();
+                    addDockEvents();
+                    IOConnections.dockController.opState = DockControl.OperationState.CONNECTING;
+                    break; 
+                default:
+                    IOConnections.dockController = new DockControl();
+                    addDockEvents();
+                    IOConnections.dockController.opState = DockControl.OperationState.CONNECTING;
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Thread Safe method to call when the tag's status changed.
+        /// </summary> 
+        public void TagStatusChangedSafe(object sender, EventArgs e)
+        {
+            /// call the function marshaled to the correct thread
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, TagStatusChangedHandler, this, new Object[] { e });
+        }
+
+        /// <summary>
+        /// Updates the UI when the tag's status changes.
+        /// </summary>
+        /// <param name="e"></param>
+        public void TagStatusChanged(object sender, opStateChangedEventArgs e)
+        {
+            if (e.oldState == DockControl.OperationState.LOADINGTAG && e.newState == DockControl.OperationState.TAGCONNECTED)
+            {
+                switch ((int)IOConnections.dockController.tag._Model)
+                {
+                    // these models get all tabs + mission settings
+                    case 101:
+                    case 102:
+                    case 103:
+                        MissionSettingsTab.Visibility = System.Windows.Visibility.Visible;
+                        HistogramTab.Visibility = System.Windows.Visibility.Visible;
+                        HeartDisplay.Visibility = System.Windows.Visibility.Hidden;
+                        break;
+                    // these models get mission settings
+                    case 111:
+                    case 112:
+                    case 132:
+                        MissionSettingsTab.Visibility = System.Windows.Visibility.Visible;
+                        break;
+                    // all other models don't get mission setting tab
+                    default:
+                        MissionSettingsTab.Visibility = System.Windows.Visibility.Collapsed;
+                        HistogramTab.Visibility = System.Windows.Visibility.Collapsed;
+                        HeartDisplay.Visibility = System.Windows.Visibility.Visible;
+
+                        break;
+                }
+                return;
+            }
+            /// reset to start tab on error
+            if (e.newState <= DockControl.OperationState.CONNECTING)
+            {
+                MissionSettingsTab.Visibility = System.Windows.Visibility.Collapsed;
+                HistogramTab.Visibility = System.Windows.Visibility.Collapsed;
+                AdvancedSettingsTab.Visibility = System.Windows.Visibility.Collapsed;
+                HeartDisplay.Visibility = System.Windows.Visibility.Visible;
+                Start_Tab.IsSelected = true;
+            }
+        }
+
+        private void CloseCmdCanExecute(object sender, CanExecuteRoutedEventArgs e)
+        {
+            e.CanExecute = true;
+        }
+
+        private void idleTimerTick(Object sender, EventArgs e)
+        {
+        }
+
+        private void Erase_Click(object sender, RoutedEventArgs e)
+        {
+            if (MessageBox.Show("Are you sure you want to erase the tag?", "Erase Verification",
+                                MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            {
+                MyStatusBar.Update(IOConnections.dockController.opState);
+            }
+        }
+
+        private void SelectFile_Click(object sender, RoutedEventArgs e)
+        {
+            System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
+
+            // Set filter list box property 
+            ofd.DefaultExt = "s19"; // Default file extension
+            ofd.Filter = "Firmware Files(*.s19) | *.s19"; // Filter files by extension 
+
+            // Process open file dialog box results 
+            ofd.ShowDialog();
+
+
+            /// make sure the user didn't just cancel the dialog window
+            if (ofd.FileName == "")
+                return;
+            /// assign the new filename.
+            IOConnections.dockController.fileName = ofd.FileName;
+        }
+
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            Exit();
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            CheckForUpdate();
+        }
+
+        private void Window_Activated(object sender, EventArgs e)
+        {
+            RawCommDisplay commDisplay = IOConnections.dockController.rawCommsDisplay;
+        }
+
+        private void Start_Tab_GotFocus(object sender, RoutedEventArgs e)
+        {
+            tagConfig.UpdateMaxLogDays();
+        }
+
+        private void MissionSettingsTab_GotFocus(object sender, RoutedEventArgs e)
+        {
+            MissionSettings.UpdatePacketLoadStats();
+        }
+
+        private void MainWindow_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyboardDevice.IsKeyDown(Key.LeftCtrl) || e.KeyboardDevice.IsKeyDown(Key.RightCtrl))
+            {
+                switch (e.Key)
+                {
+                    case Key.D:
+                        mainMenu.Download_Click(this, new RoutedEventArgs());
+                        break;
+                    case Key.S:
+                        mainMenu.DownloadPartial_Click(this, new RoutedEventArgs());
+                        break;
+                    case Key.W:
+                        mainMenu.WriteSettings_Click(this, new RoutedEventArgs());
+                        break;
+                    case Key.R:
+                        mainMenu.ReadSettings_Click(this, new RoutedEventArgs());
+                        break;
+                    case Key.E:
+                        mainMenu.EraseLogsBtn_Click(this, new RoutedEventArgs());
+                        break;
+                    case Key.L:
+                        mainMenu.LoadArgosLogMenu_Click(this, new RoutedEventArgs());
+                        break;
+                    case Key.O:
+                        mainMenu.OpenConfigLogsMenu_Click(this, new RoutedEventArgs());
+                        break;
+                }
+            }
+        }
+    }
+}

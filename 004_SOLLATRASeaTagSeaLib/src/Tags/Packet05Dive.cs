@@ -1,0 +1,200 @@
+using System;
+
+namespace SOLLATRA.SeaTag.SeaLib.Tags
+{
+    /// <summary>
+    /// Daily magnetic-field report; the binary form carries only the field average, while date,
+    /// position and location class come from the string form or the five-argument constructor.
+    /// </summary>
+    public class ArgosPosMag : Packet
+    {
+        private const string PACKET_FORMAT = "SDPT_POSMAG,\"date\",\"latitude\",\"longitude\",\"locationClass\",\"magnetic field magnitude daily avg (nT)\"";
+        private const string ARGOSPOSMAG_DESCRIPTION = "Argos position and depth packet";
+        private const short PACKET_SIZE = 3;
+        private string lat = "";
+        private string lon = "";
+        private string locationClass = "";
+        private string date = "";
+        public double AvgMag;
+
+
+        public ArgosPosMag()
+        {
+            format = PACKET_FORMAT;
+            size = PACKET_SIZE;
+            description = ARGOSPOSMAG_DESCRIPTION;
+            type = (short)PacketType.ARGOS_POS_MAG;
+        }
+
+        /// <summary>
+        /// Binary form: only the average field strength is read, so the position fields stay empty
+        /// strings.
+        /// </summary>
+        public ArgosPosMag(byte[] str)
+        {
+            format = PACKET_FORMAT;
+            size = PACKET_SIZE;
+            description = ARGOSPOSMAG_DESCRIPTION;
+            type = (short)PacketType.ARGOS_POS_MAG;
+            Parse(str);
+        }
+
+        /// <summary>
+        /// Parse runs before the position fields are assigned; Parse(byte[]) sets only AvgMag, so
+        /// the order does not overwrite the passed-in values.
+        /// </summary>
+        public ArgosPosMag(byte[] str, string _lat, string _lon, string _locationClass, string _date)
+        {
+            format = PACKET_FORMAT;
+            size = PACKET_SIZE;
+            description = ARGOSPOSMAG_DESCRIPTION;
+            type = (short)PacketType.ARGOS_POS_MAG;
+            Parse(str);
+            lat = _lat;
+            lon = _lon;
+            locationClass = _locationClass;
+            date = _date;
+        }
+
+        public ArgosPosMag(string[] str)
+        {
+            format = PACKET_FORMAT;
+            size = PACKET_SIZE;
+            description = ARGOSPOSMAG_DESCRIPTION;
+            type = (short)PacketType.ARGOS_POS_MAG;
+            Parse(str);
+        }
+
+        public void Parse(byte[] str)
+        {
+            // The average is read as a short from offset 1; offset 0 is not read by this method.
+            AvgMag = getShort(str, 1);
+        }
+
+
+        /// <summary>
+        /// Expects at least six tokens in the order of PACKET_FORMAT, with the tag in token 0;
+        /// fewer tokens throw IndexOutOfRangeException.
+        /// </summary>
+        public void Parse(string[] str)
+        {
+            date = str[1];
+            lat = str[2];
+            lon = str[3];
+            locationClass = str[4];
+            // A malformed number leaves AvgMag at 0 rather than throwing, so a zero average may
+            // mean unparsable input.
+            Double.TryParse(str[5], out AvgMag);
+        }
+
+        public override String ToString()
+        {
+            string outputString = "SDPT_POSMAG,";
+
+            outputString = outputString + date + ",";
+            outputString = outputString + lat + ",";
+            outputString = outputString + lon + ",";
+            outputString = outputString + locationClass + ",";
+            // Two decimals, formatted with the current culture, so the decimal separator can be a
+            // comma and then collide with the field delimiter.
+            outputString = outputString + AvgMag.ToString("F2");
+
+            return outputString;
+        }
+    }
+
+    /// <summary>
+    /// Daily depth report with low-resolution average and maximum; the binary form carries both
+    /// depths as single bytes.
+    /// </summary>
+    public class ArgosPosDepth2 : Packet
+    {
+        private const string PACKET_FORMAT = "SDPT_POSDP2,\"date\",\"latitude\",\"longitude\",\"locationClass\",\"depth daily avg. low res (m)\",\"depth daily maximum low res (m)\"";
+        private const string ARGOSPOSDEPTH_DESCRIPTION = "Argos position and depth packet";
+        private const short PACKET_SIZE = 3;
+        private string lat = "";
+        private string lon = "";
+        private string locationClass = "";
+        private string date = "";
+        public double AverageDepth;
+        public double MaxDepth;
+
+
+        public ArgosPosDepth2()
+        {
+            format = PACKET_FORMAT;
+            size = PACKET_SIZE;
+            description = ARGOSPOSDEPTH_DESCRIPTION;
+            type = (short)PacketType.ARGOS_POS_DEPTH;
+        }
+
+        public ArgosPosDepth2(byte[] str)
+        {
+            format = PACKET_FORMAT;
+            size = PACKET_SIZE;
+            description = ARGOSPOSDEPTH_DESCRIPTION;
+            type = (short)PacketType.ARGOS_POS_DEPTH;
+            Parse(str);
+        }
+
+        public ArgosPosDepth2(byte[] str, string _lat, string _lon, string _locationClass, string _date)
+        {
+            format = PACKET_FORMAT;
+            size = PACKET_SIZE;
+            description = ARGOSPOSDEPTH_DESCRIPTION;
+            type = (short)PacketType.ARGOS_POS_DEPTH;
+            Parse(str);
+            lat = _lat;
+            lon = _lon;
+            locationClass = _locationClass;
+            date = _date;
+        }
+
+        public ArgosPosDepth2(string[] str)
+        {
+            format = PACKET_FORMAT;
+            size = PACKET_SIZE;
+            description = ARGOSPOSDEPTH_DESCRIPTION;
+            type = (short)PacketType.ARGOS_POS_DEPTH;
+            Parse(str);
+        }
+
+        public void Parse(byte[] str)
+        {
+            // Each depth is one byte, so both values lie between 0 and 255 as read.
+            AverageDepth = getByte(str, 1);
+            MaxDepth = getByte(str, 2);
+        }
+
+
+        /// <summary>
+        /// Needs at least seven tokens in PACKET_FORMAT order; an unparsable depth becomes 0.
+        /// </summary>
+        public void Parse(string[] str)
+        {
+            date = str[1];
+            lat = str[2];
+            lon = str[3];
+            locationClass = str[4];
+            Double.TryParse(str[5], out AverageDepth);
+            Double.TryParse(str[6], out MaxDepth);
+        }
+
+        public override String ToString()
+        {
+            string outputString = "SDPT_POSDP2,";
+
+            outputString = outputString + date + ",";
+            outputString = outputString + lat + ",";
+            outputString = outputString + lon + ",";
+            outputString = outputString + locationClass + ",";
+            outputString = outputString + AverageDepth.ToString("F2") + ",";
+            // The line ends with a trailing comma after the maximum depth, unlike
+            // ArgosPosMag.ToString.
+            outputString = outputString + MaxDepth.ToString("F2") + ",";
+
+            return outputString;
+        }
+    }
+
+}
