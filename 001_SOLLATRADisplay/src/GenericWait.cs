@@ -107,14 +107,12 @@ namespace SOLLATRA.Display {
 			// only once the countdown ends or the user clicks Don't Wait.
 			time.Start(startTime, endTime, interval_mS);
 			this.CenterToScreen();
-			this.TopLevel = true;
 			this.ShowDialog();
 		}
 
 		public void Start(int duration_s, int interval_mS) {
 			time.Start(duration_s, interval_mS);
 			this.CenterToScreen();
-			this.TopLevel = true;
 			this.ShowDialog();
 		}
 	}
