@@ -35,7 +35,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
 
     [Serializable]
     [XmlRoot("SeaTag_Dock_Settings")]
-    static class DockConfig
+    public static class DockConfig
     {
         // Internal store of config settings
         public static DockConfigData data;

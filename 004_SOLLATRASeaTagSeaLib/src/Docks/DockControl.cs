@@ -1276,7 +1276,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
 
             return ackReceived;
         }
-        public bool CmdOut_handshake(Tag tag, string cmd, int retryCnt, int timeout)
+        public bool CmdOut_handshake(Tag tag, string cmd, int retryCnt = 3, int timeout = HANDSHAKETIMEOUT)
         {
             // Only the OK event is reset here, even though the ACK event is also waited on during
             // firmware upload.

@@ -275,9 +275,14 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
         }
 
 
+        /// <summary>
+        /// Parse what a ZDOCK's SerialNet radio module passes on. The module's own text around
+        /// each tag frame (as "ATDU" and the length around outgoing ones) is skipped, since a frame
+        /// starts only at '$'; the frames are then checked as in Parse.
+        /// </summary>
         public bool ParseSerialNet(string addr, byte[] buf, Action<ProtocolCmd> commandHandler)
         {
-            return false;
+            return Parse(addr, buf, commandHandler);
         }
         #endregion
     }

@@ -333,7 +333,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
 
         public bool ParseSerialNet(byte[] buf, Action<ProtocolCmd> commandHandler)
         {
-            return false;
+            return parser.ParseSerialNet(MyID, buf, commandHandler);
         }
 
         #endregion

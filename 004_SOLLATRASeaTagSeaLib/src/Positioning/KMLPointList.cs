@@ -6,7 +6,6 @@ namespace SOLLATRA.SeaTag.SeaLib.Positioning
     using System.Xml;
     using System.IO;
     using SOLLATRA.SeaTag.SeaLib;
-    using SOLLATRA.SeaTag.SeaLib.Argos;
 
     /// <summary>
     /// A class used to create a KML file for viewing the positions

@@ -87,22 +87,22 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 				{
 					switch ((Packet.Types)rawDataBytes[0])
 					{
-						case Packet.Types.SDPT_REL_GEODAILY:
+						case Packet.Types.SDPT_GEODAILY:
 							rawDataPacket = new GeoDaily(rawDataBytes);
 							break;
-						case Packet.Types.SDPT_REL_GEOSNSA:
+						case Packet.Types.SDPT_GEOSNSA:
 							rawDataPacket = new GeoSNSA(rawDataBytes);
 							break;
-						case Packet.Types.SDPT_REL_GEOSNSB:
+						case Packet.Types.SDPT_GEOSNSB:
 							rawDataPacket = new GeoSNSB(rawDataBytes);
 							break;
-						case Packet.Types.SDPT_REL_MODDAILY:
+						case Packet.Types.SDPT_MODDAILY:
 							rawDataPacket = new ModDaily(rawDataBytes);
 							break;
-						case Packet.Types.SDPT_REL_MODSNS:
+						case Packet.Types.SDPT_MODSNS:
 							rawDataPacket = new ModSNS(rawDataBytes);
 							break;
-						case Packet.Types.SDPT_REL_MODSNS2:
+						case Packet.Types.SDPT_MODSN2:
 							rawDataPacket = new ModSN2(rawDataBytes);
 							break;
 						case Packet.Types.SDPT_HST_DEPTH:
@@ -127,16 +127,16 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 						case Packet.Types.SDPT_MODEN3:
 							rawDataPacket = new ModEn3(rawDataBytes);
 							break;
-						case Packet.Types.SDPT_REL_GEO2DAILY:
+						case Packet.Types.SDPT_GEO2DAILY:
 							rawDataPacket = new Geo2Daily(rawDataBytes);
 							break;
-						case Packet.Types.SDPT_REL_GEO2ENG:
+						case Packet.Types.SDPT_GEO2ENG:
 							rawDataPacket = new Geo2Eng(rawDataBytes);
 							break;
-						case Packet.Types.SDPT_REL_GEO2SNS:
+						case Packet.Types.SDPT_GEO2SNS:
 							rawDataPacket = new Geo2Sns(rawDataBytes);
 							break;
-						case Packet.Types.SDPT_REL_POSMAG:
+						case Packet.Types.SDPT_POSMAG:
 							rawDataPacket = new PosMag(rawDataBytes);
 							break;
 						default:

@@ -5,9 +5,7 @@ using System.Windows.Controls;
 using SOLLATRA.SeaTag.SeaLib;
 using SOLLATRA.SeaTag.SeaLib.Tags.UI;
 using SOLLATRA.SeaTag.SeaLib.Docks;
-using SOLLATRA.SeaTag.SeaLib.Docks.Protocol;
-using SOLLATRA.SeaTag.SeaLib.Config;
-using SOLLATRA.SeaTag.SeaLib.Properties;
+using static SOLLATRA.SeaTag.SeaLib.Docks.Protocol;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags
 {
@@ -38,7 +36,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             basicConfig.SWRev = basicConfigUser.SWRev = 0;
         }
         // Updates user config from user configure tab
-        public void UpdateBasicConfig(Object sender, EventArgs e) {
+        public override void UpdateBasicConfig(Object sender, EventArgs e) {
             int sHours = 0;
             int sMins = 0;
             int sSecs = 0;

@@ -434,7 +434,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         /// Runs as a BackgroundWorker handler. Success is judged by reading LOGSIZE back as 0, not
         /// by the erase command's reply.
         /// </summary>
-        public virtual void doEraseW(object sender, DoWorkEventArgs e)
+        public override void doEraseW(object sender, DoWorkEventArgs e)
         {
             DockControl dock = IOConnections.dockController;
             int logSize = -1;

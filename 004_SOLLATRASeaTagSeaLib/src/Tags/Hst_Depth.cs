@@ -26,6 +26,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         }
 
         private const byte BIN_COUNT = 19;
+        private const byte maxUChar = byte.MaxValue;
 
         private DateTime histStart;
         private int duration;

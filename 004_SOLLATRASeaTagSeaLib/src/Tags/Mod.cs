@@ -8,7 +8,6 @@ using System.Reflection;
 using SOLLATRA.SeaTag.SeaLib.Tags.UI;
 using SOLLATRA.SeaTag.SeaLib.Docks;
 using DataField = SOLLATRA.SeaTag.SeaLib.Docks.Protocol.DataField;
-using Desert.Data;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags
 {
@@ -490,7 +489,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                                                 DataField.HRA_COMP
                                                 };
 
-            SupportedPackets = new SOLLATRA.SeaTag.SeaLib.Packet[]{  new Undefined(),
+            SupportedPackets = new SOLLATRA.SeaTag.SeaLib.Tags.Packet[]{  new Undefined(),
                                                                 new ModDaily(),
                                                                 new ModSN2(),
                                                                 new Hst_Depth(),
@@ -1472,9 +1471,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         {
             DataTXMode c = this.getTxMode();
             // Mission times are seconds after Packet.start, converted back to dates for the log.
-            System.DateTime endMission = new System.DateTime(SOLLATRA.SeaTag.SeaLib.Packet.start.Ticks);
+            System.DateTime endMission = new System.DateTime(SOLLATRA.SeaTag.SeaLib.Tags.Packet.start.Ticks);
             endMission = endMission.AddSeconds((double)this.tagConfig.MissionEnd);
-            System.DateTime startMission = new System.DateTime(SOLLATRA.SeaTag.SeaLib.Packet.start.Ticks);
+            System.DateTime startMission = new System.DateTime(SOLLATRA.SeaTag.SeaLib.Tags.Packet.start.Ticks);
             startMission = startMission.AddSeconds((double)this.tagConfig.MissionStart);
 
             // The sample rate is split into h:m:s. For example, 3725 s gives 1:2:5. Fields are not

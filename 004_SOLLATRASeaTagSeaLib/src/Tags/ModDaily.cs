@@ -133,7 +133,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 
                 noonTime = start.AddSeconds(getuInt(str, 2));     // Date and Time for noon
                 // Two-second units, so a raw 21600 gives 43200 s.
-                day_length = 2 * getuShort(str, 6);               // Day length
+                day_length = (uint)(2 * getuShort(str, 6));             // Day length
 
                 vsol_avg = (getuShort(str, 8)) / 1000.0;          // daily Voltage Solar Avg
                 vcap_avg = (getuShort(str, 10)) / 1000.0;         // daily Voltage Cap Avg

@@ -23,7 +23,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             format = PACKET_FORMAT;
             size = PACKET_SIZE;
             description = ARGOSPOSMAG_DESCRIPTION;
-            type = (short)PacketType.ARGOS_POS_MAG;
+            type = (byte)Packet.Types.SDPT_POSMAG;
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             format = PACKET_FORMAT;
             size = PACKET_SIZE;
             description = ARGOSPOSMAG_DESCRIPTION;
-            type = (short)PacketType.ARGOS_POS_MAG;
+            type = (byte)Packet.Types.SDPT_POSMAG;
             Parse(str);
         }
 
@@ -48,7 +48,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             format = PACKET_FORMAT;
             size = PACKET_SIZE;
             description = ARGOSPOSMAG_DESCRIPTION;
-            type = (short)PacketType.ARGOS_POS_MAG;
+            type = (byte)Packet.Types.SDPT_POSMAG;
             Parse(str);
             lat = _lat;
             lon = _lon;
@@ -61,7 +61,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             format = PACKET_FORMAT;
             size = PACKET_SIZE;
             description = ARGOSPOSMAG_DESCRIPTION;
-            type = (short)PacketType.ARGOS_POS_MAG;
+            type = (byte)Packet.Types.SDPT_POSMAG;
             Parse(str);
         }
 
@@ -125,7 +125,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             format = PACKET_FORMAT;
             size = PACKET_SIZE;
             description = ARGOSPOSDEPTH_DESCRIPTION;
-            type = (short)PacketType.ARGOS_POS_DEPTH;
+            type = (byte)Packet.Types.SDPT_POSDPT;
         }
 
         public ArgosPosDepth2(byte[] str)
@@ -133,7 +133,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             format = PACKET_FORMAT;
             size = PACKET_SIZE;
             description = ARGOSPOSDEPTH_DESCRIPTION;
-            type = (short)PacketType.ARGOS_POS_DEPTH;
+            type = (byte)Packet.Types.SDPT_POSDPT;
             Parse(str);
         }
 
@@ -142,7 +142,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             format = PACKET_FORMAT;
             size = PACKET_SIZE;
             description = ARGOSPOSDEPTH_DESCRIPTION;
-            type = (short)PacketType.ARGOS_POS_DEPTH;
+            type = (byte)Packet.Types.SDPT_POSDPT;
             Parse(str);
             lat = _lat;
             lon = _lon;
@@ -155,7 +155,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             format = PACKET_FORMAT;
             size = PACKET_SIZE;
             description = ARGOSPOSDEPTH_DESCRIPTION;
-            type = (short)PacketType.ARGOS_POS_DEPTH;
+            type = (byte)Packet.Types.SDPT_POSDPT;
             Parse(str);
         }
 

@@ -69,7 +69,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         {
             string p;
             // The line ends with CRLF, while the other records end with LF or have no line end.
-            p = "SDPT_GEO2SNS," + m_avg + "\r\n";
+            p = "SDPT_POSMAG," + m_avg + "\r\n";
             return p;
         }
     }

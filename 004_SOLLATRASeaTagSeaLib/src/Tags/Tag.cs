@@ -8,7 +8,7 @@ using System.ComponentModel;
 using System.Reflection;
 using SOLLATRA.SeaTag.SeaLib.Tags.UI;
 using SOLLATRA.SeaTag.SeaLib.Docks;
-using SOLLATRA.SeaTag.SeaLib.Docks.Protocol;
+using static SOLLATRA.SeaTag.SeaLib.Docks.Protocol;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags
 {

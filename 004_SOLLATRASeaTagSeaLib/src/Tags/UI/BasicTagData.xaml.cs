@@ -31,7 +31,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
 
         public void CheckClear(DockControl.OperationState opState)
         {
-            if (opState == DockControl.OperationState.DetectTag || opState == DockControl.OperationState.Detached || opState == DockControl.OperationState.Sleep)
+            if (opState == DockControl.OperationState.DetectTag || opState == DockControl.OperationState.Disconnected || opState == DockControl.OperationState.Sleep)
             {
                 Clear();
             }

@@ -140,18 +140,6 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
             this.On_tagConfigChanged(EventArgs.Empty);
         }
 
-        private void startTextH_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            try
-            {
-                int num = int.Parse(this.startTextH.Text);
-                this.On_tagConfigChanged(EventArgs.Empty);
-            }
-            catch
-            {
-            }
-        }
-
         private void updateStartTime(object sender, TextChangedEventArgs e)
         {
             // A field that parses keeps its previous colour here; colours are only reset for all

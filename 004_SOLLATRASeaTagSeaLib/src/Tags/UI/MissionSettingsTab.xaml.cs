@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using SOLLATRA.SeaTag.SeaLib.Archos.Models;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
 {
