@@ -88,7 +88,7 @@ namespace SeaDock
             VoltageBar.Value = 0;
             lowBat = false;
             // Goes through the property so the bulb images change along with the stored state.
-            _HeartLight = SOLLATRA.SeaTag.SeaLib.Tags.Tag.HeartBeat.LightState.On;
+            _HeartLight = SOLLATRA.SeaTag.SeaLib.Tags.Tag.HeartBeat.LightState.ON;
         }
 
         /// <summary>
@@ -201,17 +201,17 @@ namespace SeaDock
                 // 0; any other value leaves the heights unchanged.
                 switch(value)
                 {
-                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.HeartBeat.LightState.Off:
+                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.HeartBeat.LightState.OFF:
                         LightBulb.Height = 0;
                         LightBulbGlow.Height = 50;
                         LightBulbBroken.Height = 0;
                         break;
-                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.HeartBeat.LightState.On:
+                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.HeartBeat.LightState.ON:
                         LightBulbGlow.Height = 0;
                         LightBulb.Height = 50;
                         LightBulbBroken.Height = 0;
                         break;
-                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.HeartBeat.LightState.Broken:
+                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.HeartBeat.LightState.INVALID:
                         LightBulbGlow.Height = 0;
                         LightBulb.Height = 0;
                         LightBulbBroken.Height = 50;

@@ -93,6 +93,60 @@ namespace SeaDock
         }
 
         /// <summary>
+        /// The tag whose events are joined to the views.
+        /// </summary>
+        private Tag connectedTag;
+
+        /// <summary>
+        /// Joins a newly connected tag's change events to the views, and each view's edits back to
+        /// the tag, after unhooking the tag before it.
+        /// </summary>
+        private void dockController_tagChanged(object sender, tagChangedEventArgs e)
+        {
+            Tag old = connectedTag;
+            if (old != null)
+            {
+                old.HeartBeatChanged -= HeartDisplay.UpdateHeart;
+                old.BasicDataChanged -= tagData.UpdateSafe;
+                old.BasicSettingsChanged -= tagConfig.UpdateSafe;
+                tagConfig.tagConfigChanged -= old.UpdateBasicConfig;
+                Mod oldMod = old as Mod;
+                if (oldMod != null)
+                {
+                    oldMod.ArgosSettingsChanged -= MissionSettings.UpdateSafe;
+                    oldMod.ArgosSettingsChanged -= ArgosConfig.data.TagConfigRead;
+                    oldMod.HistogramSettingsChanged -= HistogramSettings.UpdateSafe;
+                    oldMod.ModConfigChanged -= AdvancedSettings.UpdateSafe;
+                    MissionSettings.tagConfigChanged -= oldMod.UpdateArgosConfig;
+                    MissionSettings.tagConfigChanged -= oldMod.UpdateArgosConfigGeo2;
+                    HistogramSettings.tagConfigChanged -= oldMod.UpdateHistogramConfig;
+                    AdvancedSettings.tagConfigChanged -= oldMod.UpdateExperimentalOptions;
+                }
+            }
+
+            connectedTag = e.tag;
+            e.tag.HeartBeatChanged += HeartDisplay.UpdateHeart;
+            e.tag.BasicDataChanged += tagData.UpdateSafe;
+            e.tag.BasicSettingsChanged += tagConfig.UpdateSafe;
+            tagConfig.tagConfigChanged += e.tag.UpdateBasicConfig;
+            Mod mod = e.tag as Mod;
+            if (mod != null)
+            {
+                mod.ArgosSettingsChanged += MissionSettings.UpdateSafe;
+                mod.ArgosSettingsChanged += ArgosConfig.data.TagConfigRead;
+                mod.HistogramSettingsChanged += HistogramSettings.UpdateSafe;
+                mod.ModConfigChanged += AdvancedSettings.UpdateSafe;
+                // SGEO2 tags (GeoPSAT) read their mission settings with the Geo2 variant.
+                if (mod is GeoPSAT)
+                    MissionSettings.tagConfigChanged += mod.UpdateArgosConfigGeo2;
+                else
+                    MissionSettings.tagConfigChanged += mod.UpdateArgosConfig;
+                HistogramSettings.tagConfigChanged += mod.UpdateHistogramConfig;
+                AdvancedSettings.tagConfigChanged += mod.UpdateExperimentalOptions;
+            }
+        }
+
+        /// <summary>
         /// Exits the program.
         /// </summary>
         private void Exit(object target, ExecutedRoutedEventArgs e)
@@ -123,14 +177,14 @@ namespace SeaDock
 
             switch (IOConnections.dockController.opState)
             {
-                case DockControl.OperationState.DOWNLOADING:
+                case DockControl.OperationState.DownloadInProcess:
                     progress = IOConnections.dockController.progress;
                     if (progress != 0 && progress != 100)
                         this.Title = "SeaDock (" + progress + "%) " + this.GetType().Assembly.GetName().Version.ToString();
                     else
                         this.Title = "SeaDock " + this.GetType().Assembly.GetName().Version.ToString();
                     break;
-                case DockControl.OperationState.WRITING:
+                case DockControl.OperationState.UploadFirmwareInProcess:
                     progress = IOConnections.dockController.progress;
                     if (progress != 0 && progress != 100)
                         this.Title = "SeaDock (" + progress + "%) " + this.GetType().Assembly.GetName().Version.ToString();
@@ -158,18 +212,21 @@ namespace SeaDock
         /// </summary>
         public void DockChanged(object sender, EventArgs e)
         {
-            // rebuild the dock control to reset values before reconnecting.
+            // rebuild the dock control to reset values before reconnecting. The menu follows the
+            // new controller's states, as it followed the first one's.
             switch (IOConnections.dockController.dockType)
             {
-                case DockControl.DockTypes.ZOCKET:
+                case DockControl.DockTypes.ZDOCK:
                     IOConnections.dockController = new ZDockControl();
                     addDockEvents();
-                    IOConnections.dockController.opState = DockControl.OperationState.CONNECTING;
+                    IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(mainMenu.UpdateButtons);
+                    IOConnections.dockController.opState = DockControl.OperationState.ConnectToTag;
                     break; 
                 default:
                     IOConnections.dockController = new DockControl();
                     addDockEvents();
-                    IOConnections.dockController.opState = DockControl.OperationState.CONNECTING;
+                    IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(mainMenu.UpdateButtons);
+                    IOConnections.dockController.opState = DockControl.OperationState.ConnectToTag;
                     break;
             }
         }
@@ -189,7 +246,7 @@ namespace SeaDock
         /// <param name="e"></param>
         public void TagStatusChanged(object sender, opStateChangedEventArgs e)
         {
-            if (e.oldState == DockControl.OperationState.LOADINGTAG && e.newState == DockControl.OperationState.TAGCONNECTED)
+            if (e.oldState == DockControl.OperationState.ReadConfig && e.newState == DockControl.OperationState.Idle)
             {
                 switch ((int)IOConnections.dockController.tag._Model)
                 {
@@ -218,7 +275,7 @@ namespace SeaDock
                 return;
             }
             /// reset to start tab on error
-            if (e.newState <= DockControl.OperationState.CONNECTING)
+            if (e.newState <= DockControl.OperationState.ConnectToTag)
             {
                 MissionSettingsTab.Visibility = System.Windows.Visibility.Collapsed;
                 HistogramTab.Visibility = System.Windows.Visibility.Collapsed;
@@ -278,7 +335,7 @@ namespace SeaDock
 
         private void Window_Activated(object sender, EventArgs e)
         {
-            RawCommDisplay commDisplay = IOConnections.dockController.rawCommsDisplay;
+            SOLLATRA.SeaTag.SeaLib.Docks.UI.RawCommsDisplay commDisplay = IOConnections.dockController.rawCommsDisplay;
         }
 
         private void Start_Tab_GotFocus(object sender, RoutedEventArgs e)

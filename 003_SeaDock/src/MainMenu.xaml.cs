@@ -77,19 +77,19 @@ namespace SeaDock
         {
             switch (opState)
             {
-                case DockControl.OperationState.Connected2App: UpdateFirmwareBtn.IsEnabled = false; DisableActionButtons(); break;
+                case DockControl.OperationState.Disconnected: UpdateFirmwareBtn.IsEnabled = false; DisableActionButtons(); break;
                 // Firmware upload stays available while pinging, because a tag with no firmware
                 // never answers the ping.
-                case DockControl.OperationState.PingForTag:
+                case DockControl.OperationState.DetectTag:
                     DisableActionButtons();
                     UpdateFirmwareBtn.ToolTip = "A tag without firmware won't be detected but you can still upload firmware to it right now."; 
                     UpdateFirmwareBtn.IsEnabled = true; 
                     break;
                 // Once a device is found, waking it is the only action offered.
-                case DockControl.OperationState.DeviceFound:
+                case DockControl.OperationState.Sleep:
                     DisableActionButtons(); WakeDockBtn.IsEnabled = true; 
                     break;
-                case DockControl.OperationState.TagFound:                    
+                case DockControl.OperationState.Idle:                    
                     UpdateFirmwareBtn.ToolTip = "Upgrade your tag's software.";
                     UpdateFirmwareBtn.IsEnabled = true;
 
@@ -105,32 +105,24 @@ namespace SeaDock
                     ReadSettingsBtn.IsEnabled = true;
                     SaveSettingsBtn.IsEnabled = true;
 
-                    // Which test and report items are enabled depends on the tag model.
+                    // Which test and report items are enabled depends on the tag model. The
+                    // release test is run by Mod's doReleaseTestW, so it is offered for the models
+                    // that connect as Mod or its GeoPSAT subclass; the sensor and calibration
+                    // reports are plain dock commands that every connected model answers.
                     switch (IOConnections.dockController.tag._Model)
                     {
-                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.Max:
-                            CalReportBtn.IsEnabled = true;
-                            break;
-                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.Mary:
-                            CalReportBtn.IsEnabled = true;
-                            break;
-                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.Mini:
-                            ReleaseTestBtn.IsEnabled = true;
+                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.GEO:
+                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.GEO_B:
                             SensorTestBtn.IsEnabled = true;
                             CalReportBtn.IsEnabled = true;
                             break;
-                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.Mary2:
+                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SMOD:
+                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SMOD_B:
+                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SMOD_C:
+                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.MOD_PERC1:
+                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SGEO2:
+                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SGEO2B:
                             ReleaseTestBtn.IsEnabled = true;
-                            SensorTestBtn.IsEnabled = true;
-                            CalReportBtn.IsEnabled = true;
-                            break;
-                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.MaxMSS300:
-                            ReleaseTestBtn.IsEnabled = true;
-                            SensorTestBtn.IsEnabled = true;
-                            CalReportBtn.IsEnabled = true;
-                            break;
-                        case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.Max2:
-                            CalReportBtn.IsEnabled = true;
                             SensorTestBtn.IsEnabled = true;
                             CalReportBtn.IsEnabled = true;
                             break;
@@ -172,7 +164,7 @@ namespace SeaDock
             if (IOConnections.dockController.rawCommsDisplay != null)
                 IOConnections.dockController.rawCommsDisplay.Close();
 
-            IOConnections.dockController.opState = DockControl.OperationState.UpdateTagFirmware;
+            IOConnections.dockController.opState = DockControl.OperationState.UploadTagFirmware;
         }
 
         /// <summary>
@@ -183,7 +175,7 @@ namespace SeaDock
         {
             IOConnections.dockController.tag._PartialDLOptions.Enabled = false;
 
-            IOConnections.dockController.opState = DockControl.OperationState.DownloadLogs;
+            IOConnections.dockController.opState = DockControl.OperationState.Download;
 
             if (IOConnections.dockController.rawCommsDisplay != null)
                 IOConnections.dockController.rawCommsDisplay.Close();
@@ -202,13 +194,13 @@ namespace SeaDock
             if (pdlg.DialogResult == true && pdlg.options.Enabled == true)
             {
                 IOConnections.dockController.tag._PartialDLOptions = pdlg.options;
-                IOConnections.dockController.opState = DockControl.OperationState.DownloadLogs;
+                IOConnections.dockController.opState = DockControl.OperationState.Download;
             }
         }
 
         public void ReadSettings_Click(object sender, RoutedEventArgs e)
         {
-            IOConnections.dockController.opState = DockControl.OperationState.ReadingConfig;
+            IOConnections.dockController.opState = DockControl.OperationState.ReadConfig;
         }
 
         /// <summary>
@@ -219,7 +211,7 @@ namespace SeaDock
         {
             if (IOConnections.dockController.tag.checkConfig())
             {
-                IOConnections.dockController.opState = DockControl.OperationState.WritingConfig;
+                IOConnections.dockController.opState = DockControl.OperationState.WriteConfig;
             }
         }
 
@@ -238,12 +230,12 @@ namespace SeaDock
 
         private void ZDockRadio_Click(object sender, RoutedEventArgs e)
 	    {
-            IOConnections.dockController.dockType = DockControl.DockTypes.Trio;
+            IOConnections.dockController.dockType = DockControl.DockTypes.ZDOCK;
 	    }
 
 	    private void SDockRadio_Click( object sender, RoutedEventArgs e )
 	    {
-            IOConnections.dockController.dockType = DockControl.DockTypes.Standard;
+            IOConnections.dockController.dockType = DockControl.DockTypes.SDOCK1;
 	    }
 
         /// <summary>
@@ -251,21 +243,21 @@ namespace SeaDock
         /// </summary>
         public void EraseLogsBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (MessageBox.Show("Are you sure you want to erase the logs from your tag?", "Confirm Erase", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            if (System.Windows.MessageBox.Show("Are you sure you want to erase the logs from your tag?", "Confirm Erase", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
-                IOConnections.dockController.opState = DockControl.OperationState.EraseLogs;
+                IOConnections.dockController.opState = DockControl.OperationState.Erase;
             }
         }
 
         private void UpdateDockFirmwareBtn_Click(object sender, RoutedEventArgs e)
         {
             //Flash the Dock
-            IOConnections.dockController.opState = DockControl.OperationState.UpdateDockFirmware;
+            IOConnections.dockController.opState = DockControl.OperationState.UploadDockFirmware;
         }
 
         private void WakeDockBtn_Click(object sender, RoutedEventArgs e)
         {
-            IOConnections.dockController.opState = DockControl.OperationState.PingForTag;
+            IOConnections.dockController.opState = DockControl.OperationState.DetectTag;
         }
 
         /// <summary>
@@ -273,9 +265,9 @@ namespace SeaDock
         /// </summary>
         private void ReleaseTestBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (MessageBox.Show("Are you sure you want to trigger the release? This will trigger the release 10 minutes from now.", "Trigger Release", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            if (System.Windows.MessageBox.Show("Are you sure you want to trigger the release? This will trigger the release 10 minutes from now.", "Trigger Release", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
-                IOConnections.dockController.opState = DockControl.OperationState.TriggerRelease;
+                IOConnections.dockController.opState = DockControl.OperationState.ReleaseTest;
             }
         }
         /// <summary>

@@ -26,18 +26,23 @@ namespace SeaDock
             Timer statusBarTimer = new Timer();
             statusBarTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
             statusBarTimer.Interval = 250;
+            statusBarTimer.Start();
             UpdateStatusHandler = new UpdateStatus(Update);
             InitializeComponent();
         }
 
         private void OnTimedEvent(object source, ElapsedEventArgs e)
         {
+            // The timer ticks on a pool thread, so the bar is set on the UI thread.
+            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            {
             // This depends on the declaration order of OperationState: every state declared after
             // Connected counts as busy.
             if(IOConnections.dockController.opState > DockControl.OperationState.Connected)
                 StatusProgress.IsIndeterminate = true;
             else
                 StatusProgress.IsIndeterminate = false;
+            }));
         }
 
         public void SetState(string State)
@@ -71,7 +76,7 @@ namespace SeaDock
         {
             switch(opState)
             {
-                case DockControl.OperationState.Uninitialized:
+                case DockControl.OperationState.Disconnected:
                     StatusProgress.Value = 0;
                     StatusProgress.IsIndeterminate = false;
                     StatusState.Background = Brushes.Red;
@@ -85,14 +90,14 @@ namespace SeaDock
                     StatusState.Content = "Connection Test";
                     CancelButton.IsEnabled = false;
                     break;
-                case DockControl.OperationState.Ready:
+                case DockControl.OperationState.Sleep:
                     StatusProgress.Value = 0;
                     StatusProgress.IsIndeterminate = true;
                     StatusState.Background = Brushes.Red;
                     StatusState.Content = "Dock Sleep Mode";
                     CancelButton.IsEnabled = true;
                     break;
-                case DockControl.OperationState.ConnectingStateStart:
+                case DockControl.OperationState.ConnectToTag:
                     // Connecting is shown as a determinate bar that reads connectProgress from the
                     // controller at the moment of the call.
                     StatusProgress.Value = IOConnections.dockController.connectProgress;
@@ -101,7 +106,7 @@ namespace SeaDock
                     StatusState.Content = "Connecting";
                     CancelButton.IsEnabled = false;
                     break;
-                case DockControl.OperationState.Detecting:
+                case DockControl.OperationState.DetectTag:
                     StatusProgress.Value = 0;
                     StatusProgress.IsIndeterminate = true;
                     StatusState.Background = Brushes.Orange;
@@ -122,20 +127,20 @@ namespace SeaDock
                     StatusState.Content = "Connected";
                     CancelButton.IsEnabled = false;
                     break;
-                case DockControl.OperationState.Erasing:
+                case DockControl.OperationState.Erase:
                     StatusProgress.Value = 0;
                     StatusProgress.IsIndeterminate = true;
                     StatusState.Background = Brushes.Green;
                     StatusState.Content = "Erasing tag";
                     break;
-                case DockControl.OperationState.DownloadingTagData:
+                case DockControl.OperationState.Download:
                     StatusProgress.Value = 0;
                     StatusProgress.IsIndeterminate = false;
                     StatusState.Background = Brushes.Green;
                     StatusState.Content = "Downloading";
                     CancelButton.IsEnabled = true;
                     break;
-                case DockControl.OperationState.DownloadingTagDataPercent:
+                case DockControl.OperationState.DownloadInProcess:
                     // The value comes from dockController.progress and not from the event args.
                     StatusProgress.Value = IOConnections.dockController.progress;
                     // A progress of 42 shows "42%" as the tooltip.
@@ -150,26 +155,26 @@ namespace SeaDock
                         StatusState.Background = Brushes.Green;
                     }
                     break;
-                case DockControl.OperationState.ReadingTag:
+                case DockControl.OperationState.ReadConfig:
                     StatusState.Background = Brushes.Green;
                     StatusProgress.IsIndeterminate = true;
                     StatusState.Content = "Reading tag";
                     CancelButton.IsEnabled = true;
                     break;
 
-                case DockControl.OperationState.WritingTagOptions:
+                case DockControl.OperationState.WriteConfig:
                     StatusState.Background = Brushes.Green;
                     StatusProgress.IsIndeterminate = true;
                     StatusState.Content = "Writing options";
                     CancelButton.IsEnabled = false;
                     break;
-                case DockControl.OperationState.WritingFirmware:
+                case DockControl.OperationState.UploadTagFirmware:
                     StatusState.Background = Brushes.Green;
                     StatusProgress.IsIndeterminate = true;
                     StatusState.Content = "Uploading Firmware";
                     CancelButton.IsEnabled = false;
                     break;
-                case DockControl.OperationState.WritingFirmwarePercent:
+                case DockControl.OperationState.UploadFirmwareInProcess:
                     StatusProgress.IsIndeterminate = false;
                     // This flashes the same way as the download percent state; the bar value comes
                     // from dockController.progress.
@@ -181,7 +186,7 @@ namespace SeaDock
                     }
                     StatusProgress.Value = IOConnections.dockController.progress;
                     break;
-                case DockControl.OperationState.LoadingArgosLog:
+                case DockControl.OperationState.LoadArgosLog:
                     StatusState.Background = Brushes.Green;
                     StatusProgress.IsIndeterminate = true;
                     StatusState.Content = "Loading Argos Log";

@@ -130,7 +130,7 @@ namespace SeaDock
                 Ports.Children.Add(btn);
                 
                 //Disable all of the items that are used by other programs
-                if (n.simpleName != null && n.simpleName != ApplicationConfig.data.DockCommPort && !Port.Check(IOConnections.PortnameToID(n.simpleName)))
+                if (n.simpleName != null && n.simpleName != DockConfig.data.DockCommPort && !Port.Check(IOConnections.PortnameToID(n.simpleName)))
                 {
                     btn.IsEnabled = false;
                 }
@@ -140,7 +140,7 @@ namespace SeaDock
             bool foundPort = false;
             foreach (RadioButton p in Ports.Children)
             {
-                if (p.Content != null && p.Content.ToString() == ApplicationConfig.data.DockCommPort)
+                if (p.Content != null && p.Content.ToString() == DockConfig.data.DockCommPort)
                 {
                     p.IsChecked = true;
                     foundPort = true;
@@ -168,7 +168,7 @@ namespace SeaDock
             // Any result other than CommPortOpen is pushed to the controller. CommPortOpen leaves
             // the controller's state unchanged.
             DockControl.OperationState state = IOConnections.UpdatePort(port, thisButton.Content.ToString(), 0);
-            if (state != DockControl.OperationState.CommPortOpen)
+            if (state != DockControl.OperationState.unknown)
                 IOConnections.dockController.opState = state;
 
             // Listeners get the selected name as sender, for example "COM3" or "Closed", not this

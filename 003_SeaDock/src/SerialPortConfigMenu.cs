@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Management;
 using SOLLATRA.SeaTag.SeaLib.Docks;
 using SOLLATRA.SeaTag.SeaLib.Docks.UI;
-using SeaTagMagHost;
 
 namespace SeaDock
 {
@@ -141,7 +140,7 @@ namespace SeaDock
                 {
                     // The configured dock port is never disabled here because Port.Check is
                     // skipped for it. Any error while checking disables the port.
-                    if (rPort.Content != null && ((string)rPort.Content) != ApplicationConfig.data.DockCommPort && !Port.Check(IOConnections.PortnameToID((string) rPort.Content))) {
+                    if (rPort.Content != null && ((string)rPort.Content) != DockConfig.data.DockCommPort && !Port.Check(IOConnections.PortnameToID((string) rPort.Content))) {
                         rPort.IsEnabled = false; }
                 } catch { rPort.IsEnabled = false; }
             }
@@ -151,7 +150,7 @@ namespace SeaDock
             foreach (RadioButton radioButton in Ports.Items) {
                 try
                 {
-                    if (radioButton.Content.ToString() == ApplicationConfig.data.DockCommPort)
+                    if (radioButton.Content.ToString() == DockConfig.data.DockCommPort)
                     {
                         radioButton.IsChecked = true;
                         foundActive = true;
@@ -178,7 +177,7 @@ namespace SeaDock
           
             // The dock state is only overwritten when UpdatePort reports a change.
             DockControl.OperationState state = IOConnections.UpdatePort(port, r.Content.ToString(), 0);
-            if (state != DockControl.OperationState.NoChange)
+            if (state != DockControl.OperationState.unknown)
             {
                 IOConnections.dockController.opState = state;
             }

@@ -1,0 +1,48 @@
+namespace SeaDock.Properties
+{
+    /// <summary>
+    /// Settings from Settings.settings: IsBeta for the title, and the update-check keys that
+    /// SeaLib's AutoUpdate dialogs read and write through the settings they are handed.
+    /// </summary>
+    [global::System.Configuration.SettingsProvider(typeof(global::System.Configuration.LocalFileSettingsProvider))]
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+
+        public static Settings Default
+        {
+            get { return defaultInstance; }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool IsBeta
+        {
+            get { return ((bool)(this["IsBeta"])); }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool CheckForProgramUpdates
+        {
+            get { return ((bool)(this["CheckForProgramUpdates"])); }
+            set { this["CheckForProgramUpdates"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool CheckStatusList
+        {
+            get { return ((bool)(this["CheckStatusList"])); }
+            set { this["CheckStatusList"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("2000-01-01")]
+        public global::System.DateTime LastStatusCheck
+        {
+            get { return ((global::System.DateTime)(this["LastStatusCheck"])); }
+            set { this["LastStatusCheck"] = value; }
+        }
+    }
+}
