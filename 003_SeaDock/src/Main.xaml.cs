@@ -90,6 +90,8 @@ namespace SeaDock
             IOConnections.dockController.ulProgressChanged += new EventHandler<opStateChangedEventArgs>(UpdateTitle);
             IOConnections.dockController.ulProgressChanged +=new EventHandler<opStateChangedEventArgs>(MyStatusBar.UpdateSafe);
             IOConnections.dockController.tagChanged += new EventHandler<tagChangedEventArgs>(dockController_tagChanged);
+            // The controller's first tag already sends heartbeats while it is being detected.
+            dockController_tagChanged(this, new tagChangedEventArgs(IOConnections.dockController.tag));
         }
 
         /// <summary>

@@ -1090,9 +1090,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
         public void doUploadDockFirmware()
         {
             MessageBox.Show("Please remove the tag from the dock before continuing. Failure to do so can cause your tag to turn into a dock.");
-            System.Windows.Forms.OpenFileDialog openFD = new System.Windows.Forms.OpenFileDialog();
-            openFD.Title = "Select firmware file";
-            System.Windows.Forms.DialogResult result = openFD.ShowDialog();
+            // The dock's boot loader takes its firmware file the same way a tag's does, which is
+            // why a tag left in the dock would be reprogrammed too.
+            doUploadTagFirmware();
         }
 
         private void uploadFirmwareWorkerProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
