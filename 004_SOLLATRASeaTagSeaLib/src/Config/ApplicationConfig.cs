@@ -21,8 +21,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Config
     }
 
     /// <summary>
-    /// Loads and stores ApplicationConfigData between sessions, the same way DockConfig keeps the
-    /// dock settings.
+    /// Loads ApplicationConfigData from its XML file, the same way DockConfig loads the dock
+    /// settings.
     /// </summary>
     public static class ApplicationConfig
     {
@@ -59,15 +59,6 @@ namespace SOLLATRA.SeaTag.SeaLib.Config
                 reader.Close();
 
             return ret;
-        }
-
-        // Save to disk
-        public static void Save()
-        {
-            XmlSerializer serializer = new XmlSerializer(typeof(ApplicationConfigData));
-            StreamWriter writer = new StreamWriter(ConfigFileName);
-            serializer.Serialize(writer, data);
-            writer.Close();
         }
 
         // The file we store config in, beside the executing assembly.
