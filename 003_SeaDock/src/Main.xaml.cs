@@ -90,6 +90,9 @@ namespace SeaDock
             IOConnections.dockController.ulProgressChanged += new EventHandler<opStateChangedEventArgs>(UpdateTitle);
             IOConnections.dockController.ulProgressChanged +=new EventHandler<opStateChangedEventArgs>(MyStatusBar.UpdateSafe);
             IOConnections.dockController.tagChanged += new EventHandler<tagChangedEventArgs>(dockController_tagChanged);
+            // Every controller state change comes back through UpdateButtons, so the enabled menu
+            // items follow the controller's state.
+            IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(mainMenu.UpdateButtons);
             // The controller's first tag already sends heartbeats while it is being detected.
             dockController_tagChanged(this, new tagChangedEventArgs(IOConnections.dockController.tag));
         }
@@ -214,20 +217,17 @@ namespace SeaDock
         /// </summary>
         public void DockChanged(object sender, EventArgs e)
         {
-            // rebuild the dock control to reset values before reconnecting. The menu follows the
-            // new controller's states, as it followed the first one's.
+            // rebuild the dock control to reset values before reconnecting.
             switch (IOConnections.dockController.dockType)
             {
                 case DockControl.DockTypes.ZDOCK:
                     IOConnections.dockController = new ZDockControl();
                     addDockEvents();
-                    IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(mainMenu.UpdateButtons);
                     IOConnections.dockController.opState = DockControl.OperationState.ConnectToTag;
                     break; 
                 default:
                     IOConnections.dockController = new DockControl();
                     addDockEvents();
-                    IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(mainMenu.UpdateButtons);
                     IOConnections.dockController.opState = DockControl.OperationState.ConnectToTag;
                     break;
             }

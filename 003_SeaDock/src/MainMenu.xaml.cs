@@ -44,9 +44,6 @@ namespace SeaDock
             //Create a link for the serial selector to the serial port.
             dserial = IOConnections.dockPort;
             DockPortConfig.SetPort(dserial);
-            // Every controller state change comes back through UpdateButtons, so the enabled menu
-            // items follow the controller's state.
-            IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(UpdateButtons);
         }
 
         /// <summary>
