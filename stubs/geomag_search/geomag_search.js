@@ -1,9 +1,7 @@
-#!/usr/bin/env node
-// Stand-in for the magnetic latitude search helper that SeaLib's GeoMag.magMatch starts as
-// Resources\geomag_search\geomag_search.exe in the working directory Resources\geomag_search.
-// Arguments: latMin latMax lon altitude(km) magStr month day year. It steps the latitude from
-// latMin to latMax and prints, one per line, the latitudes where the total field intensity (nT)
-// of the World Magnetic Model (npm geomagnetism) on that date equals magStr.
+// The World Magnetic Model search behind the geomag_search stand-in (geomag_search.cs), which runs
+// it with node. Arguments: latMin latMax lon altitude(km) magStr month day year. It steps the
+// latitude from latMin to latMax and prints, one per line, the latitudes where the total field
+// intensity (nT) of the World Magnetic Model (npm geomagnetism) on that date equals magStr.
 'use strict';
 const geomagnetism = require('geomagnetism');
 const [latMin, latMax, lon, alt, magStr, month, day, year] = process.argv.slice(2).map(Number);
