@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -19,7 +20,7 @@ namespace SeaDock
     /// </summary>
     public partial class Main : Window
     {
-        private const string updateUrl = "http://updates.example/seatag/SeaDockAutoUpdateLatest.xml";
+        private static readonly string updateUrl = ConfigurationManager.AppSettings["UpdateUrl"];
         
         private System.Windows.Threading.DispatcherTimer idleTimer = new System.Windows.Threading.DispatcherTimer();
 
@@ -53,9 +54,9 @@ namespace SeaDock
             addDockEvents();
             ArgosConfig.data.radiosChanged += MissionSettings.updateArgosIDListSafe;
 
-            MyStatusBar.CancelButton.Click += new RoutedEventHandler(IOConnections.dockController.cancel);
             MyStatusBar.Update(IOConnections.dockController.opState);
             mainMenu.UpdateButtons(IOConnections.dockController.opState);
+            tagConfig.CheckClear(IOConnections.dockController.opState);
 
             idleTimer.Tick += new System.EventHandler(idleTimerTick);
             // 3 seconds == 3000
@@ -93,8 +94,33 @@ namespace SeaDock
             // Every controller state change comes back through UpdateButtons, so the enabled menu
             // items follow the controller's state.
             IOConnections.dockController.opStateChanged += new EventHandler<opStateChangedEventArgs>(mainMenu.UpdateButtons);
+            MyStatusBar.CancelButton.Click += new RoutedEventHandler(IOConnections.dockController.cancel);
             // The controller's first tag already sends heartbeats while it is being detected.
             dockController_tagChanged(this, new tagChangedEventArgs(IOConnections.dockController.tag));
+        }
+
+        /// <summary>
+        /// Takes the controller that is being replaced off the views and the Cancel button, and
+        /// leaves it in unknown, where its timers stop at their next tick, so that only the live
+        /// controller reaches the window.
+        /// </summary>
+        private void removeDockEvents()
+        {
+            DockControl old = IOConnections.dockController;
+            old.opStateChanged -= MyStatusBar.UpdateSafe;
+            old.opStateChanged -= tagData.UpdateStatusSafe;
+            old.opStateChanged -= tagConfig.UpdateStatusSafe;
+            old.opStateChanged -= TagStatusChangedSafe;
+            old.dockChanged -= DockChangedSafe;
+            old.connectProgressChanged -= MyStatusBar.UpdateSafe;
+            old.dlProgressChanged -= MyStatusBar.UpdateSafe;
+            old.dlProgressChanged -= UpdateTitle;
+            old.ulProgressChanged -= UpdateTitle;
+            old.ulProgressChanged -= MyStatusBar.UpdateSafe;
+            old.tagChanged -= dockController_tagChanged;
+            old.opStateChanged -= mainMenu.UpdateButtons;
+            MyStatusBar.CancelButton.Click -= old.cancel;
+            old.opState = DockControl.OperationState.unknown;
         }
 
         /// <summary>
@@ -167,6 +193,7 @@ namespace SeaDock
             IOConnections.dockController.Stop();
             ArgosConfig.Save();
             ApplicationConfig.Save();
+            SeaDock.Properties.Settings.Default.Save();
             IOConnections.Close();
 
             this.Close();
@@ -218,6 +245,7 @@ namespace SeaDock
         public void DockChanged(object sender, EventArgs e)
         {
             // rebuild the dock control to reset values before reconnecting.
+            removeDockEvents();
             switch (IOConnections.dockController.dockType)
             {
                 case DockControl.DockTypes.ZDOCK:
@@ -258,6 +286,7 @@ namespace SeaDock
                     case 103:
                         MissionSettingsTab.Visibility = System.Windows.Visibility.Visible;
                         HistogramTab.Visibility = System.Windows.Visibility.Visible;
+                        AdvancedSettingsTab.Visibility = System.Windows.Visibility.Visible;
                         HeartDisplay.Visibility = System.Windows.Visibility.Hidden;
                         break;
                     // these models get mission settings
@@ -332,7 +361,8 @@ namespace SeaDock
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            CheckForUpdate();
+            if (SeaDock.Properties.Settings.Default.CheckForProgramUpdates)
+                CheckForUpdate();
         }
 
         private void Window_Activated(object sender, EventArgs e)

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -22,7 +23,7 @@ namespace SeaDock
         /// <summary>
         /// Address of the feed that the auto-update dialog checks for a newer release.
         /// </summary>
-        private const string updateUrl = "http://www.vendor.example/WebSite/Files4Download/seatag/SeaDockAutoUpdateLatest.xml";
+        private static readonly string updateUrl = ConfigurationManager.AppSettings["UpdateUrl"];
         public Port dserial;
         private ArgosLogLoader argosLoader;
         private About aboutWindow;

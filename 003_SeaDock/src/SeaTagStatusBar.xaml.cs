@@ -37,8 +37,8 @@ namespace SeaDock
             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
             // This depends on the declaration order of OperationState: every state declared after
-            // Connected counts as busy.
-            if(IOConnections.dockController.opState > DockControl.OperationState.Connected)
+            // Connected counts as busy, except Idle.
+            if(IOConnections.dockController.opState > DockControl.OperationState.Connected && IOConnections.dockController.opState != DockControl.OperationState.Idle)
                 StatusProgress.IsIndeterminate = true;
             else
                 StatusProgress.IsIndeterminate = false;
@@ -120,6 +120,7 @@ namespace SeaDock
                     StatusState.Content = "Charging";
                     CancelButton.IsEnabled = false;
                     break;
+                case DockControl.OperationState.Idle:
                 case DockControl.OperationState.Connected:
                     StatusProgress.Value = 0;
                     StatusProgress.IsIndeterminate = false;

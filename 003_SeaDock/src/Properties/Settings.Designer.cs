@@ -1,8 +1,8 @@
 namespace SeaDock.Properties
 {
     /// <summary>
-    /// Settings from Settings.settings: IsBeta for the title, and the update-check keys that
-    /// SeaLib's AutoUpdate dialogs read and write through the settings they are handed.
+    /// Settings from Settings.settings: IsBeta for the title, and the update-check choice that
+    /// SeaLib's AutoUpdateDialog reads and writes through the settings it is handed.
     /// </summary>
     [global::System.Configuration.SettingsProvider(typeof(global::System.Configuration.LocalFileSettingsProvider))]
     internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase
@@ -27,22 +27,6 @@ namespace SeaDock.Properties
         {
             get { return ((bool)(this["CheckForProgramUpdates"])); }
             set { this["CheckForProgramUpdates"] = value; }
-        }
-
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("True")]
-        public bool CheckStatusList
-        {
-            get { return ((bool)(this["CheckStatusList"])); }
-            set { this["CheckStatusList"] = value; }
-        }
-
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("2000-01-01")]
-        public global::System.DateTime LastStatusCheck
-        {
-            get { return ((global::System.DateTime)(this["LastStatusCheck"])); }
-            set { this["LastStatusCheck"] = value; }
         }
     }
 }
