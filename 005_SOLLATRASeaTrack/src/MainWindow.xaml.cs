@@ -81,6 +81,9 @@ namespace SOLLATRA.SeaTrack
 
                     DateTime noon = daily.noon.AddSeconds(clockOffset);
                     double lon = lonFixed ? fixedLon : GeoMag.noonToLongitude(noon);
+                    // A longitude outside the box is dropped before any latitude search is started.
+                    if (boxDrawn && (lon < worldMap.lonMin || lon > worldMap.lonMax))
+                        continue;
                     // Latitude: the fixed one, else where the field strength matches within the box,
                     // else from the day length.
                     double? lat = null;
@@ -90,7 +93,7 @@ namespace SOLLATRA.SeaTrack
                         lat = FirstLatitude(GeoMag.magMatch(noon, lon, daily.avgMag + worldMap.magOffset, worldMap.latMax, worldMap.latMin), boxDrawn);
                     if (lat == null)
                         lat = FirstLatitude(GeoMag.latitudeMatch(noon.Year, noon.Month, noon.Day, lon, daily.dayLength.TotalHours), boxDrawn);
-                    if (lat == null || (boxDrawn && (lon < worldMap.lonMin || lon > worldMap.lonMax)))
+                    if (lat == null)
                         continue;
 
                     PositionListItem position = new PositionListItem(noon.Date, lat.Value, lon);
