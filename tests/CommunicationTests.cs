@@ -32,7 +32,8 @@ namespace SOLLATRA.Tests
         public void FramedPacketSurvivesNoise()
         {
             byte[] frame = Frame(new byte[] { 0xAA, 0xBB, 0xCC });
-            var stream = new List<byte> { 0x01, 0x02, 0x03 };
+            // the noise ends in a first sync byte right before the frame's own
+            var stream = new List<byte> { 0x01, 0x02, 0xAA };
             stream.AddRange(frame);
             stream.AddRange(new byte[] { 0x10, 0x20 });
             var pp = new PacketParser();

@@ -123,6 +123,7 @@ namespace SOLLATRA.Display {
 			// resize.
 			p.AddEllipse(new Rectangle(0, 0, Width, Height));
 			this.Region = new Region(p);
+			base.OnResize(e);
 		}
 
 	}

@@ -71,6 +71,7 @@ namespace SOLLATRA.Display {
 				if (backParent.Menu != null) {
 					backParent.Menu.Collapse -= new System.EventHandler(FullRedraw);
 				}
+				backParent = null;
 			}
 		}
 

@@ -62,8 +62,10 @@ namespace SOLLATRA.Communication
 						packet = new Packet ();
 					} else {						
 						// A first sync byte followed by anything else is reported, and hunting
-						// restarts. The rejected byte is not rechecked as a new SYNC_CHAR_1.
+						// restarts. The rejected byte may itself be the next frame's SYNC_CHAR_1.
 						flush ();
+						if (data == Packet.SYNC_CHAR_1)
+							syncState = SyncState.phase1_sync;
 						return PacketStatus.PACKET_BAD_SYNC;
 					}
 					break;

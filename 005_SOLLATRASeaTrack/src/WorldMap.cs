@@ -747,7 +747,7 @@ namespace SOLLATRA.SeaTrack
             y = Math.Log(y);
             y *= 95;
             y = -1 * y;
-            y += 165;
+            y += yOffset;
             return y;
         }
 
@@ -917,13 +917,11 @@ namespace SOLLATRA.SeaTrack
         {
             if (this.lonConfidenceFilterCheckBox.IsChecked.Value)
             {
-                // The confidence text box is enabled when the box is unchecked and disabled when
-                // it is checked.
-                this.lonConfidenceText.IsEnabled = false;
+                this.lonConfidenceText.IsEnabled = true;
             }
             else
             {
-                this.lonConfidenceText.IsEnabled = true;
+                this.lonConfidenceText.IsEnabled = false;
             }
         }
 

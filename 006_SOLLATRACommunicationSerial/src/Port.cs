@@ -302,8 +302,10 @@ namespace SOLLATRA.Communication.Serial
         /// <param name="e"></param>
         private void DataRxHandler (object sender, SerialDataReceivedEventArgs e)
         {
-            // With no subscriber the bytes are left unread in the input buffer, not consumed.
-            if (c != null)
+            // With no subscriber the bytes are left unread in the input buffer, not consumed. The
+            // subscribers are taken once, so an unsubscribe on another thread cannot null them here.
+            RXDataHandler handler = c;
+            if (handler != null)
             {
                 int iLen;
                 int i;
@@ -326,11 +328,15 @@ namespace SOLLATRA.Communication.Serial
                     {   // Just drop out! Close port if we timeout!
                         return;
                     }
+                    catch (InvalidOperationException)
+                    {   // Closed by Close between the flag check and the read
+                        return;
+                    }
                 }
                 RXEventArgs rx = new RXEventArgs(bRx);
                 // Raised on the thread that System.IO.Ports uses for DataReceived, not on the
                 // thread that opened the port.
-                c(this, rx);        // External event ready - Invoke
+                handler(this, rx);  // External event ready - Invoke
             }
         }
 
