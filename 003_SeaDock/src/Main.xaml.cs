@@ -178,14 +178,14 @@ namespace SeaDock
         }
 
         /// <summary>
-        /// Exits the program.
+        /// Closes the window, which exits the program through Window_Closed.
         /// </summary>
         private void Exit(object target, ExecutedRoutedEventArgs e)
         {
-            Exit();
+            this.Close();
         }
         /// <summary>
-        /// Exits the program.
+        /// Stops the dock and saves the settings, once, after the window has closed.
         /// </summary>
         private void Exit()
         {
@@ -195,8 +195,6 @@ namespace SeaDock
             ApplicationConfig.Save();
             SeaDock.Properties.Settings.Default.Save();
             IOConnections.Close();
-
-            this.Close();
         }
 
         /// <summary>
@@ -204,7 +202,11 @@ namespace SeaDock
         /// </summary>
         public void UpdateTitle(object sender, opStateChangedEventArgs e)
         {
-            
+            if (!this.Dispatcher.CheckAccess())
+            {
+                this.Dispatcher.BeginInvoke(new EventHandler<opStateChangedEventArgs>(UpdateTitle), sender, e);
+                return;
+            }
             int progress;
 
             switch (IOConnections.dockController.opState)

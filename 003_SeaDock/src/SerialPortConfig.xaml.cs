@@ -37,6 +37,7 @@ namespace SeaDock
             checkPorts.Tick += new EventHandler(Refresh);
             // The tick fires every 5 seconds.
             checkPorts.Interval = new TimeSpan(0, 0, 5);
+            checkPorts.Start();
             RefreshList();
         }
 
@@ -89,8 +90,8 @@ namespace SeaDock
             //Connect the extended names with simple names.
             foreach (string s in simpleNames)
             {
-                // Each name from SerialPort.GetPortNames is matched by substring against the
-                // device names. A port with no match is still listed, with "Not Available" as its
+                // Each name from SerialPort.GetPortNames is matched, in its brackets, against the
+                // device names, so COM1 does not match "(COM10)". A port with no match is still listed, with "Not Available" as its
                 // tooltip.
                 if (s.Contains("COM"))
                 {
@@ -98,7 +99,7 @@ namespace SeaDock
                     //Look for a known name that matches
                     foreach (NameData d in extendedName)
                     {
-                        if (d.friendlyName.Contains(s))
+                        if (d.friendlyName.Contains("(" + s + ")"))
                         {
                             d.simpleName = s;
                             foundMatch = true;
@@ -120,7 +121,7 @@ namespace SeaDock
             foreach (NameData n in extendedName)
             {
                 // Devices that matched no port name keep a null simpleName. Their buttons have no
-                // content, and the checks below skip them.
+                // content and are disabled.
                 RadioButton btn = new RadioButton();
                 btn.FontFamily = new FontFamily("Arial");
                 btn.FontWeight = FontWeights.Bold;
@@ -130,7 +131,7 @@ namespace SeaDock
                 Ports.Children.Add(btn);
                 
                 //Disable all of the items that are used by other programs
-                if (n.simpleName != null && n.simpleName != DockConfig.data.DockCommPort && !Port.Check(IOConnections.PortnameToID(n.simpleName)))
+                if (n.simpleName == null || (n.simpleName != DockConfig.data.DockCommPort && !Port.Check(IOConnections.PortnameToID(n.simpleName))))
                 {
                     btn.IsEnabled = false;
                 }

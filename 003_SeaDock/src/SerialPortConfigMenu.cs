@@ -100,8 +100,8 @@ namespace SeaDock
             }
 
             // Ports with no matching device name get "Not Available" as their tooltip. Device
-            // entries that match no port keep a null simpleName, which the null checks and catches
-            // below allow for.
+            // entries that match no port keep a null simpleName, and their buttons are disabled. A
+            // port name is matched in its brackets, so COM1 does not match "(COM10)".
             foreach (string s in currentPorts)
             {
                 if (s.Contains("COM"))
@@ -109,7 +109,7 @@ namespace SeaDock
                     bool matched = false;
                     foreach (NameData data in dataList)
                     {
-                        if (data.friendlyName.Contains(s))
+                        if (data.friendlyName.Contains("(" + s + ")"))
                         {
                             data.simpleName = s;
                             matched = true;
@@ -140,7 +140,7 @@ namespace SeaDock
                 {
                     // The configured dock port is never disabled here because Port.Check is
                     // skipped for it. Any error while checking disables the port.
-                    if (rPort.Content != null && ((string)rPort.Content) != DockConfig.data.DockCommPort && !Port.Check(IOConnections.PortnameToID((string) rPort.Content))) {
+                    if (rPort.Content == null || (((string)rPort.Content) != DockConfig.data.DockCommPort && !Port.Check(IOConnections.PortnameToID((string) rPort.Content)))) {
                         rPort.IsEnabled = false; }
                 } catch { rPort.IsEnabled = false; }
             }

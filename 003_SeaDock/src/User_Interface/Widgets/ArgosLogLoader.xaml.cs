@@ -79,6 +79,7 @@ namespace SeaDock.User_Interface.Widgets
         {
             BackgroundWorker worker = sender as BackgroundWorker;
             List<Packet> packets = new List<Packet>(); // Holds all parsed packets
+            List<int> packetRows = new List<int>(); // The data row each packet was parsed from
             List<int> tempDepth = new List<int>(); //Used to find median signal strength
             int medianSig = 0;
             string mfgStats = "";
@@ -188,6 +189,7 @@ namespace SeaDock.User_Interface.Widgets
                             packets.Add(new Undefined(buff));
                             break;
                     }
+                    packetRows.Add(i);
                 }
                 catch (Exception ex)
                 {
@@ -209,7 +211,7 @@ namespace SeaDock.User_Interface.Widgets
                 mfgStats = calculateMfgStatistics(packets);
 
                 //Save the log to disk
-                if (!saveLog(packets, medianSig, mfgStats))
+                if (!saveLog(packets, packetRows, medianSig, mfgStats))
                     throw new Exception("File save failed");
             }
             else
@@ -549,6 +551,7 @@ namespace SeaDock.User_Interface.Widgets
                 header.AddRange(input[0].Split(this.logDelim));
 
                 //Check for comment field to strip out, header format will be named <Best Level - 120 dB>
+                int commentColumn = -1;
                 for (int i = 0; i < header.Count; i++)
                 {
                     // Only the first heading containing "&gt" is handled. It is either cut to
@@ -562,6 +565,8 @@ namespace SeaDock.User_Interface.Widgets
                         }
                         else
                         {
+                            // The rows lose the same column below, so later indices still match.
+                            commentColumn = i;
                             header.RemoveAt(i);
                             break;
                         }                        
@@ -583,6 +588,8 @@ namespace SeaDock.User_Interface.Widgets
                     try
                     {
                         string[] spl = input[i].Split(this.logDelim);
+                        if (commentColumn >= 0 && commentColumn < spl.Length)
+                            spl = spl.Where((field, k) => k != commentColumn).ToArray();
 
                         // Restore degree symbols that could not be decoded
                         for (int k = 0; k < spl.Length; k++)
@@ -611,7 +618,7 @@ namespace SeaDock.User_Interface.Widgets
             return true;
         }
                
-        private bool saveLog(List<Packet> packets, int medianSig, string mfgStats)
+        private bool saveLog(List<Packet> packets, List<int> packetRows, int medianSig, string mfgStats)
         {
             int errors = 0;
 
@@ -657,9 +664,10 @@ namespace SeaDock.User_Interface.Widgets
                         outFile.Write("\r\n");
                 }
                 // A decoded line follows its raw row only when its checksum is OK or the checkbox
-                // allows bad ones. Rows past the last parsed packet get no decoded line.
-                if (i < packets.Count && (packets[i].CheckSumOK || includeBadChecksumPackets))
-                    outFile.WriteLine(packets[i]);
+                // allows bad ones. Rows that gave no packet get no decoded line.
+                int p = packetRows.IndexOf(i);
+                if (p >= 0 && (packets[p].CheckSumOK || includeBadChecksumPackets))
+                    outFile.WriteLine(packets[p]);
             }
             // Close flushes the buffered text to disk.
             outFile.Close();
