@@ -79,6 +79,9 @@ namespace SOLLATRA.Tests
             Assert.Equal(new[] { "1234", "11111", "0E01" }, groups[0][0].ToArray());
             Assert.Equal("1603", groups[0][1][2]);
             Assert.Equal(new[] { "5678", "33333", "0C04" }, Assert.Single(groups[1]).ToArray());
+
+            // without the closing newline the last message is kept too
+            Assert.Equal("1603", ArgosServiceConnector.ParseArgosCSV(reply.TrimEnd('\n'))[0][1][2]);
         }
     }
 }

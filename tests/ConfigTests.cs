@@ -23,11 +23,15 @@ namespace SOLLATRA.Tests
             ArgosConfig.data.Radios.Add(radio);
             radio.Hex_ID = "A1B2C3D";
             radio.TX_Days = 12;
+            radio.Start = "2024-03-07 10:30:00";
+            radio.Notes = "shelf";
             ArgosConfig.data = new ArgosConfigData();
             Assert.True(ArgosConfig.Load());
             Transmitter back = ArgosConfig.data.Radios.Find(t => t.Hex_ID == "A1B2C3D");
             Assert.NotNull(back);
             Assert.Equal(12, back.TX_Days);
+            Assert.Equal("2024-03-07 10:30:00", back.Start);
+            Assert.Equal("shelf", back.Notes);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SOLLATRA.SeaTag.SeaLib.Tags;
 using Xunit;
 
@@ -93,6 +94,11 @@ namespace SOLLATRA.Tests
             Assert.Equal(new long[] { -200, 300, 400 }, new[] { sns.mag_x, sns.mag_y, sns.mag_z });
             Assert.False(sns.error);
             Assert.True(new GeoSNSA(new byte[16]).error);
+
+            var b = new byte[19];
+            b[0] = 15;
+            Put(b, 6, -1500, 4, false);
+            Assert.Equal(-1.5, new Geo2Sns(b).temp, 3);
         }
 
         [Fact]
@@ -154,11 +160,55 @@ namespace SOLLATRA.Tests
             Assert.Equal(TimeSpan.FromHours(12), eng.dayLength);
             Assert.Equal(-1.5, eng.avgTemp, 3);
             Assert.Equal(123.4, eng.depth, 3);
+            Assert.Equal(eng.format.Split(',').Length, eng.ToString().Split(',').Length);
+
+            // the third-generation packet reads the same temperature signed
+            b[0] = 20;
+            Assert.Equal(-1.5, new ModEn3(b).avgTemp, 3);
 
             b[0] = 4;
             var wrong = new ModEng(b);
             Assert.True(wrong.error);
             Assert.Equal(0, wrong.sn);
+        }
+
+        [Fact]
+        public void TextRowsReadBackAsWrittenUnderAnyCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            // dates in en-US and numbers with a decimal point, read on a day-first, decimal-comma machine
+            var rows = new Dictionary<string, Func<string[], Packet>>
+            {
+                { "SDPT_GEO2DAILY,1,43200,3.3,3/7/2024 12:05:00 PM,-1.5,4.125,48000,7,True", r => new Geo2Daily(r) },
+                { "SDPT_GEO2ENG,1,77,5,3/7/2024 12:05:00 PM,4.125,3.3,-1.5,48000,True", r => new Geo2Eng(r) },
+                { "SDPT_GEO2SNS,1,3/7/2024 12:05:00 PM,-1.5,-200,300,400,4.125,True", r => new Geo2Sns(r) },
+                { "SDPT_GEOSNS,3/7/2024 12:05:00 PM,-1.5,-200,300,400,48000,4100,3300", r => new GeoSNS(r) },
+                { "SDPT_MODDAILY,True,1234,1,-2.5,100.5,0.5,0.125,-2.500,48000,43200,3/7/2024 12:05:00 PM,3.300,4.125,9,2", r => new ModDaily(r) },
+                { "SDPT_MODSN2,True,5,3/7/2024 12:05:00 PM,12.34,3.300000,3.200,-1.500,-200,300,400,0.125,-0.250,1.000,0.500,3.200,", r => new ModSN2(r) },
+                { "SDPT_POSDPT,2024-03-07 12:00:00,36.5,-75.25,2,45.60,", r => new ArgosPosDepth(r) },
+                { "SDPT_POSMAG,2024-03-07 12:00:00,36.5,-75.25,2,48000.50", r => new ArgosPosMag(r) },
+                { "SDPT_POSMAG,48000", r => new PosMag(r) },
+                { "SDPT_HRA_TS," + Noon + ",0.5,3,1.000,-0.250,0.125,0.000,0.000,0.000,0.000,0.000,0.000,0.500,0.500,0.500", r => new Accel3AxisTS(r) },
+                { "SDPT_HRA_3XMS,True," + Noon + ",0.3," + string.Join(",", Enumerable.Repeat("0.6,0.3,0,0,0,1.5", 4)), r => new AccelMeanStdTS(r) },
+                { "SDPT_HRA_GS,True," + Noon + ",0.005,0.2,0.1," + string.Join(",", Enumerable.Repeat("0", 22)), r => new AccelGforceTS(r) },
+            };
+            try
+            {
+                foreach (var row in rows)
+                {
+                    Packet p = row.Value(row.Key.Split(','));
+                    Assert.Equal(row.Key, p.ToString().TrimEnd('\r', '\n'));
+                    Assert.Equal(p.format.Split(',').Length, row.Key.Split(',').Length - (row.Key.EndsWith(",") ? 1 : 0));
+                }
+                Assert.Equal(15, new Geo2Sns(rows.Keys.ElementAt(2).Split(',')).type);
+                Assert.Equal(13, new Geo2Eng(rows.Keys.ElementAt(1).Split(',')).type);
+                Assert.Equal(10, new GeoSNS(rows.Keys.ElementAt(3).Split(',')).type);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -178,6 +228,16 @@ namespace SOLLATRA.Tests
             Assert.Equal(1.0, double.Parse(f[4]), 3);
             Assert.Equal(-0.25, double.Parse(f[13]), 3);
             Assert.Equal(0.125, double.Parse(f[15]), 3);
+
+            // means and deviations start after the resolution byte
+            b = new byte[32];
+            b[0] = 19;
+            b[5] = 3;
+            b[6] = 2;
+            b[29] = 5;
+            var ms = new AccelMeanStdTS(b);
+            Assert.Equal(0.6f, ms.xMean[0], 3);
+            Assert.Equal(1.5f, ms.zMean[3], 3);
         }
     }
 }

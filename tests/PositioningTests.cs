@@ -16,6 +16,12 @@ namespace SOLLATRA.Tests
             Assert.InRange(GeoMag.noonToLongitude(new DateTime(2024, 2, 11, 12, 14, 26)), -0.25, 0.25);
             // Five hours later the sun stands over 75 degrees west.
             Assert.InRange(GeoMag.noonToLongitude(new DateTime(2024, 2, 11, 17, 14, 26)), -75.25, -74.75);
+
+            // a daily packet of the log hands the same longitude back
+            var coordinate = new KMLCoordinates();
+            string text = GeoMag.processLog("SDPT_PACKET_DAILY,1,2,3,4,5,6,7,8,9,2024-02-11 17:14:26,12:00:00,12345,3300,4000,48000", ref coordinate, 60, -60, 36000);
+            Assert.Contains("48000nT", text);
+            Assert.InRange(coordinate.Longitude, -75.25, -74.75);
         }
 
         [Fact]
@@ -40,12 +46,14 @@ namespace SOLLATRA.Tests
             var doc = new XmlDocument();
             doc.Load(file);
             File.Delete(file);
-            XmlNodeList marks = doc.SelectNodes("/kml/Document/Placemark");
+            var ns = new XmlNamespaceManager(doc.NameTable);
+            ns.AddNamespace("k", "http://earth.google.com/kml/2.1");
+            XmlNodeList marks = doc.SelectNodes("/k:kml/k:Document/k:Placemark", ns);
             Assert.Equal(2, marks.Count);
-            Assert.Equal("Track", doc.SelectSingleNode("/kml/Document/name").InnerText);
-            Assert.Equal("-75.25,36.5,0", marks[0].SelectSingleNode("Point/coordinates").InnerText);
-            Assert.Equal("2024-03-07", marks[0].SelectSingleNode("TimeStamp/when").InnerText);
-            Assert.Null(marks[1].SelectSingleNode("TimeStamp"));
+            Assert.Equal("Track", doc.SelectSingleNode("/k:kml/k:Document/k:name", ns).InnerText);
+            Assert.Equal("-75.25,36.5,0", marks[0].SelectSingleNode("k:Point/k:coordinates", ns).InnerText);
+            Assert.Equal("2024-03-07", marks[0].SelectSingleNode("k:TimeStamp/k:when", ns).InnerText);
+            Assert.Null(marks[1].SelectSingleNode("k:TimeStamp", ns));
         }
 
         [Fact]

@@ -50,6 +50,18 @@ namespace SOLLATRA.Tests
         }
 
         [Fact]
+        public void ABadFrameCostsOnlyItself()
+        {
+            var protocol = new Protocol();
+            string good = protocol.BuildCommand("0", "5", "OK");
+            // a wrong checksum, one too large for a ushort, and a good checksum on too few fields
+            string stream = good.Replace("*", "*1") + "$0,5,OK,*99999\r\n" + "$0,5" + protocol.CheckSum("$0,5") + "\r\n" + good;
+            var got = new List<ProtocolCmd>();
+            Assert.True(protocol.Parse(Ascii(stream), got.Add));
+            Assert.Equal("OK", Assert.Single(got).Cmd);
+        }
+
+        [Fact]
         public void BootLoaderAckAndNak()
         {
             var protocol = new Protocol();

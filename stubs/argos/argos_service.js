@@ -7,12 +7,14 @@
 //   kmlRequest - a KML document with one placemark per message of the requested platformId
 //                from the last nbDaysFromNow days, XML-escaped inside <return>;
 //   wrong username or password - a SOAP fault with HTTP status 500.
+// A reply is gzip-compressed when the request's Accept-Encoding allows gzip, as a web server does.
 // Usage: node argos_service.js <messages file> <port> <username> <password>
 // The data file is the service's own CSV: a header line naming the columns, then one message
 // per line; the "date" column (ISO 8601, UTC) is used for the day filter.
 'use strict';
 const fs = require('fs');
 const http = require('http');
+const zlib = require('zlib');
 
 const [file, port, username, password] = process.argv.slice(2);
 const lines = fs.readFileSync(file, 'ascii').split(/\r?\n/).filter(l => l.trim() !== '');
@@ -67,7 +69,9 @@ http.createServer((req, res) => {
     req.on('data', chunk => body += chunk);
     req.on('end', () => {
         const [status, xml] = answer(body);
-        res.writeHead(status, { 'Content-Type': 'application/soap+xml; charset=utf-8' });
-        res.end(xml);
+        const gzip = /\bgzip\b/.test(req.headers['accept-encoding'] || '');
+        res.writeHead(status, Object.assign({ 'Content-Type': 'application/soap+xml; charset=utf-8' },
+            gzip ? { 'Content-Encoding': 'gzip' } : {}));
+        res.end(gzip ? zlib.gzipSync(xml) : xml);
     });
 }).listen(Number(port), '127.0.0.1', () => console.log('Argos stand-in on 127.0.0.1:' + port));

@@ -184,6 +184,10 @@ namespace SOLLATRA.SeaTag.SeaLib.AutoUpdate
             {
                 TraceException(ex);
             }
+            finally
+            {
+                textReader.Close();
+            }
         }
 
         private static void TraceException(Exception e)

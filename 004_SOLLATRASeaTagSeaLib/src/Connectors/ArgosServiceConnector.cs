@@ -58,7 +58,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Connectors
                 // with spaces encoded as %20.
                 httpWebRequest.ContentType = "application/soap+xml; charset=utf-8; action=\"Get%20Argos%20data%20on%20CSV%20format\"";
                 httpWebRequest.Method = "POST";
-                httpWebRequest.Headers.Add("Accept-Encoding: gzip, deflate");
+                // Asks for a compressed reply and unpacks it.
+                httpWebRequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 requestStream.Write(Encoding.Default.GetBytes(request), 0, request.Length);
 
@@ -106,7 +107,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Connectors
                 throw new ApplicationException("Invalid username or password");
             }
 
-            int start = xmlData.IndexOf("<return>") + 9;
+            // 8 is the length of "<return>", so the slice starts right after the tag.
+            int start = xmlData.IndexOf("<return>") + 8;
             int end = xmlData.IndexOf("</return>");
             // Without a closing tag, the slice stops one character before the end of the data.
             if (end == -1)
@@ -157,6 +159,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Connectors
                 singleData[i] = singleData[i].Replace('\n', ' ');
                 singleData[i] = singleData[i].Trim();
                 msgStrings.Add(singleData[i]);
+            }
+            // Data that does not end with a newline still holds its last message.
+            if (msgStrings.Exists(field => field != ""))
+            {
+                singleMsg.Add(msgStrings);
             }
             // Groups messages by field 1 parsed as an integer, with unparsable text counting as 0.
             // Groups keep first-seen order, the first message always lands in group 0, and each
@@ -233,7 +240,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Connectors
                 httpWebRequest = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["ArgosUrl"]);
                 httpWebRequest.ContentType = "application/soap+xml; charset=utf-8; action=\"Get%20Argos%20data%20on%20CSV%20format\"";
                 httpWebRequest.Method = "POST";
-                httpWebRequest.Headers.Add("Accept-Encoding: gzip, deflate");
+                // Asks for a compressed reply and unpacks it.
+                httpWebRequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
                 Stream requestStream = httpWebRequest.GetRequestStream();
                 requestStream.Write(Encoding.Default.GetBytes(request), 0, request.Length);
 

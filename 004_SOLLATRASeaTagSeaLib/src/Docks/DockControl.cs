@@ -1001,6 +1001,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
             {
                 opState = OperationState.DetectTag;
                 MessageBox.Show("Failed to find a tag.");
+                reader.Close();
+                return;
             }
             string content = reader.ReadToEnd();
             reader.Close();
@@ -1021,8 +1023,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
 
                 if (!CmdOut_handshake(protocol.cmd_Erase(), 1, 15000))
                 {
-                    DateTime timeout = System.DateTime.Now;
-                    timeout.AddMilliseconds(3000);
+                    opState = OperationState.DetectTag;
+                    MessageBox.Show("Failed to erase the tag's memory.");
+                    return;
                 }
                 {
                     // The first line and the last two lines are never sent.
@@ -1081,7 +1084,6 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
                         // the next boot-loader probe while the tag restarts.
                         lastDetectTime = System.DateTime.Now.TimeOfDay.Add(new TimeSpan(0, 0, 17));
                     }
-                    opState = OperationState.DetectTag;
                     progress = 0;
                 }
             }
@@ -1102,7 +1104,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
         }
         private void uploadFirmwareWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            // Completion always reports 100%, whatever the outcome of the upload.
+            // Runs on the UI thread, so the upload's last state change is made here. Completion
+            // always reports 100%, whatever the outcome of the upload.
+            opState = OperationState.DetectTag;
             progress = 100;
             ulProgressChanged(this, new opStateChangedEventArgs(IOConnections.dockController.opState, IOConnections.dockController.opState));
         }
@@ -1252,6 +1256,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
             bool ackReceived = false;
             // The command is resent until it is acknowledged or retryCnt tries are used. Each try
             // waits up to timeout milliseconds.
+            // Framed for ZDOCK the same way as CmdOut.
+            if (_dockType == DockTypes.ZDOCK)
+                cmd = "ATDU" + cmd.Length + '\r' + cmd;
             while ((!ackReceived) && (retryCnt > 0))
             {
                 lock (port)
@@ -1283,6 +1290,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
             cmdReceptionEvents[Protocol.Command.OK.ToString()].Reset();
 
             bool okReceived = false;
+            if (_dockType == DockTypes.ZDOCK)
+                cmd = "ATDU" + cmd.Length + '\r' + cmd;
             while ((!okReceived) && (retryCnt > 0))
             {
                 lock (port)

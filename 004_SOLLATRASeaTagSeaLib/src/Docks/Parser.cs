@@ -220,6 +220,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
                     if (state == State.EOL)
                     {
                         string strBuf = Encoding.ASCII.GetString(cmdBuf, 0, cmdEnd);
+                        // An error in this frame drops only this frame; the result still reports it.
+                        bool frameError = false;
 
                         // A frame without '*' never reaches CKSUM and so is never completed; cki
                         // being 0 here means '*' was immediately followed by the end of the line.
@@ -228,23 +230,34 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
                         {
                             try
                             {
-                                // A value that does not fit in a ushort makes Parse throw
-                                // OverflowException, which is not caught here.
+                                // A value that does not fit in a ushort is a bad checksum too.
                                 if (Communication.Checksum.crc16(cmdBuf, (uint)cmdEnd) != ushort.Parse(Encoding.ASCII.GetString(cksumBuf, 0, cki)))
                                 {
-                                    cksumError = true;
+                                    frameError = true;
                                 }
                             }
                             catch (FormatException)
                             {
-                                cksumError = true;
+                                frameError = true;
+                            }
+                            catch (OverflowException)
+                            {
+                                frameError = true;
                             }
                         }
+                        cksumError |= frameError;
 
                         // Invoke command callback only if the checksum matches
-                        if (!cksumError && commandHandler != null)
+                        if (!frameError && commandHandler != null)
                         {
                             string[] tokens = strBuf.Split(FieldDelimiters);
+                            // dest, src, cmd and the data field are needed
+                            if (tokens.Length < 4)
+                            {
+                                cksumError = true;
+                                Reset();
+                                continue;
+                            }
                             tokens[0] = tokens[0].Trim(new char[] { Protocol.START });
                             // The tokens are dest, src, cmd and then data. With six or more tokens
                             // the data field joins tokens 3 onward back with commas. With exactly

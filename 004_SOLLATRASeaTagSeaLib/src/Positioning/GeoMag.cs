@@ -166,7 +166,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Positioning
                     // dayMin is in seconds: 36000 keeps only days longer than 10 h.
                     if (dayLength.TotalSeconds > dayMin)
                     {
-                        noonToLongitude(recordDate);
+                        kmlCoordinate.Longitude = noonToLongitude(recordDate);
                         // Raw values are thousandths: capacitor 3300 shows as "3.300V",
                         // temperature 12345 as "12.345".
                         finalResult = "Noon time(UTC): " + recordDate.ToString() + "\n" +

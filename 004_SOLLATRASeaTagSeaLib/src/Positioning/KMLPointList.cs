@@ -135,8 +135,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Positioning
             wtr.IndentChar = '\n';
 
             //Docuement node
-            wtr.WriteStartElement("kml");
-            wtr.WriteString(" xmlns=\"http://earth.google.com/kml/2.1\"");
+            wtr.WriteStartElement("kml", "http://earth.google.com/kml/2.1");
             wtr.WriteStartElement("Document");
 
             //Add the description

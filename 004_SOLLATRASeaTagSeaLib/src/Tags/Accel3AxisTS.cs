@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags
 {
@@ -113,15 +114,16 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 			accelY = new double[SAMPLES];
 			accelZ = new double[SAMPLES];
             DateTime.TryParse(str[1], out time);
-            double.TryParse(str[2], out sampleRate);
+            double.TryParse(str[2], NumberStyles.Float, CultureInfo.InvariantCulture, out sampleRate);
+            byte.TryParse(str[3], out status);
 
 			for (int i = 0; i < SAMPLES; i++)
 			{
-				// Element n of sample i is at 3 + 3*i + n. The text written by ToString puts
-				// status at element 3, so that index is one short of it.
-				double.TryParse(str[3 + 3 * i], out accelX[i]);
-				double.TryParse(str[4 + 3 * i], out accelY[i]);
-				double.TryParse(str[5 + 3 * i], out accelZ[i]);
+				// Element n of sample i is at 4 + 3*i + n, after the status that ToString puts
+				// at element 3.
+				double.TryParse(str[4 + 3 * i], NumberStyles.Float, CultureInfo.InvariantCulture, out accelX[i]);
+				double.TryParse(str[5 + 3 * i], NumberStyles.Float, CultureInfo.InvariantCulture, out accelY[i]);
+				double.TryParse(str[6 + 3 * i], NumberStyles.Float, CultureInfo.InvariantCulture, out accelZ[i]);
 			}
 
         }//end Parse
@@ -133,12 +135,12 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         {
             // The time uses the current culture, unlike the en-US dates in the engineering
             // packets.
-            string output = "SDPT_HRA_TS," + time + "," + sampleRate + "," + status;
+            string output = "SDPT_HRA_TS," + time + "," + sampleRate.ToString(CultureInfo.InvariantCulture) + "," + status;
 			for ( int i = 0; i < SAMPLES; i++)
 			{
-				output += "," + accelX[i].ToString("F3") + ",";
-				output += accelY[i].ToString("F3") + ",";
-				output += accelZ[i].ToString("F3");
+				output += "," + accelX[i].ToString("F3", CultureInfo.InvariantCulture) + ",";
+				output += accelY[i].ToString("F3", CultureInfo.InvariantCulture) + ",";
+				output += accelZ[i].ToString("F3", CultureInfo.InvariantCulture);
 			}
             return output;
         }//end ToString

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags
 {
@@ -14,12 +15,12 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 			get
 			{
 				string format = "SDPT_HRA_GS,\"checksum OK\",\"reference date and time\",\"acceleration resolution (G)\",";
-				// The last header label is numbered SAMPLES + 1, after labels 0 to SAMPLES - 1.
-				for (int i = 0; i < SAMPLES; i++)
+				// One label per sample, numbered 0 to SAMPLES - 1; the last has no comma after it.
+				for (int i = 0; i < SAMPLES - 1; i++)
 				{
 					format = format + string.Format("\"accleration magnitude std dev #{0} (G)\"", i) + ",";
 				}
-				format = format + string.Format("\"accleration magnitude std dev #{0} (G)\"", SAMPLES + 1);
+				format = format + string.Format("\"accleration magnitude std dev #{0} (G)\"", SAMPLES - 1);
 				return format;
 			}
 		}
@@ -96,19 +97,19 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         /**
          * Parses the incoming header-less CSV string data into usable fields
          * 
-         * Assumes the 1st element is the time, then the checksum flag.
+         * Assumes the 1st element is the checksum flag, then the time and the scale.
          * 
          * @param str  String array according to the formatting contract
          */
         public void Parse(string[] str)
         {
-            // The field order read here does not match the text ToString writes, where the flag
-            // comes first.
-            DateTime.TryParse(str[1], out time);
-            bool.TryParse(str[2], out CheckSumOK);
+            // The field order is the one ToString writes: flag, time, scale, then the samples.
+            bool.TryParse(str[1], out CheckSumOK);
+            DateTime.TryParse(str[2], out time);
+            float.TryParse(str[3], NumberStyles.Float, CultureInfo.InvariantCulture, out scale);
 			for (int i = 0; i < SAMPLES; i++)
 			{
-				float.TryParse(str[i + 3], out stdDeviations[i]);
+				float.TryParse(str[i + 4], NumberStyles.Float, CultureInfo.InvariantCulture, out stdDeviations[i]);
 			}
         }//end Parse
 
@@ -120,10 +121,10 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 			string output = "SDPT_HRA_GS,"
 				+ CheckSumOK + ","
 				+ time + ","
-				+ scale;
+				+ scale.ToString(CultureInfo.InvariantCulture);
 			for (int i = 0; i < SAMPLES; i++)
 			{
-				output = output + "," + stdDeviations[i];
+				output = output + "," + stdDeviations[i].ToString(CultureInfo.InvariantCulture);
 			}
 			return output;
         }//end ToString

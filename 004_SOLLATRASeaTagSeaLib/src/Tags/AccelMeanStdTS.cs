@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags
 {
@@ -75,13 +76,13 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 			scale = (float)(str[5]*1e-1);
 			for (int i = 0; i < SAMPLES; i ++)
 			{
-				// Sample i reads bytes 6i+5 to 6i+10, so sample 0 begins on the resolution byte.
-				xMean[i] = (float)str[6 * i + 5] * scale;
-				xStdDev[i] = (float)str[6 * i + 6] * scale;
-				yStdDev[i] = (float)str[6 * i + 7] * scale;
-				yMean[i] = (float)str[6 * i + 8] * scale;
-				zStdDev[i] = (float)str[6 * i + 9] * scale;
-				zMean[i] = (float)str[6 * i + 10] * scale;
+				// Sample i reads bytes 6i+6 to 6i+11, after the resolution byte.
+				xMean[i] = (float)str[6 * i + 6] * scale;
+				xStdDev[i] = (float)str[6 * i + 7] * scale;
+				yStdDev[i] = (float)str[6 * i + 8] * scale;
+				yMean[i] = (float)str[6 * i + 9] * scale;
+				zStdDev[i] = (float)str[6 * i + 10] * scale;
+				zMean[i] = (float)str[6 * i + 11] * scale;
 			}
 			CheckSumOK = checkSum(str);
         }
@@ -98,15 +99,15 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 			// Element 3 is the resolution; each sample then takes six elements from 6i+4.
 			bool.TryParse(str[1], out CheckSumOK);
             DateTime.TryParse(str[2], out time);
-			float.TryParse(str[3], out scale);
+			float.TryParse(str[3], NumberStyles.Float, CultureInfo.InvariantCulture, out scale);
 			for (int i = 0; i < SAMPLES; i++)
 			{
-				float.TryParse(str[6 * i + 4], out xStdDev[i]);
-				float.TryParse(str[6 * i + 5], out xMean[i]);
-				float.TryParse(str[6 * i + 6], out yStdDev[i]);
-				float.TryParse(str[6 * i + 7], out yMean[i]);
-				float.TryParse(str[6 * i + 8], out zStdDev[i]);
-				float.TryParse(str[6 * i + 9], out zMean[i]);
+				float.TryParse(str[6 * i + 4], NumberStyles.Float, CultureInfo.InvariantCulture, out xStdDev[i]);
+				float.TryParse(str[6 * i + 5], NumberStyles.Float, CultureInfo.InvariantCulture, out xMean[i]);
+				float.TryParse(str[6 * i + 6], NumberStyles.Float, CultureInfo.InvariantCulture, out yStdDev[i]);
+				float.TryParse(str[6 * i + 7], NumberStyles.Float, CultureInfo.InvariantCulture, out yMean[i]);
+				float.TryParse(str[6 * i + 8], NumberStyles.Float, CultureInfo.InvariantCulture, out zStdDev[i]);
+				float.TryParse(str[6 * i + 9], NumberStyles.Float, CultureInfo.InvariantCulture, out zMean[i]);
 			}
         }//end Parse
 
@@ -115,17 +116,18 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
          */
         override public string ToString()
         {
-			string output = "SDPT_HRA_3XMS," + CheckSumOK + "," + time + "," + scale;
+			// Numbers have a decimal point whatever the culture, so no comma splits a field.
+			string output = "SDPT_HRA_3XMS," + CheckSumOK + "," + time + "," + scale.ToString(CultureInfo.InvariantCulture);
 			for (int i = 0; i < SAMPLES; i++)
 			{
-				// Every sample ends with a comma, so the line closes with a trailing one.
+				// Every sample starts with a comma, so the columns follow the header.
 				output = output + "," +
-					xStdDev[i] + ","
-					+ xMean[i] + ","
-					+ yStdDev[i] + ","
-					+ yMean[i] + ","
-					+ zStdDev[i] + ","
-					+ zMean[i] + ",";
+					xStdDev[i].ToString(CultureInfo.InvariantCulture) + ","
+					+ xMean[i].ToString(CultureInfo.InvariantCulture) + ","
+					+ yStdDev[i].ToString(CultureInfo.InvariantCulture) + ","
+					+ yMean[i].ToString(CultureInfo.InvariantCulture) + ","
+					+ zStdDev[i].ToString(CultureInfo.InvariantCulture) + ","
+					+ zMean[i].ToString(CultureInfo.InvariantCulture);
 			}
 			return output;
         }//end ToString

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using System.Collections.Generic;
@@ -58,6 +59,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         /// Notes
         /// </summary>
         private string _Notes;
+        // How Start and End are written, in the invariant culture.
+        public const string DateFormat = "yyyy-MM-dd HH:mm:ss";
 
         //Observable Pattern for notifying property changes
         public event PropertyChangedEventHandler PropertyChanged;
@@ -72,8 +75,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             _Tag_SN = 0;
             _Tag_UID = 0;
             _TXDays = 0;
-            // This goes through the property, which notifies but does not save. Notes edits reach
-            // disk only with the next save from another property.
+            // This goes through the property, which saves and notifies like the others.
             Notes = "None.";
         }
 
@@ -146,17 +148,17 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         {
             get 
             {
-                // The short date uses the current culture. This string is what gets serialized, so
-                // the time of day is lost on reload.
-                return _Mission_Start.ToShortDateString();
+                // This string is what gets serialized, so it keeps the time of day and reads the
+                // same under any culture.
+                return _Mission_Start.ToString(DateFormat, CultureInfo.InvariantCulture);
             }
             set 
             {
                 try
                 {
-                    // The text is parsed in the current culture. If it does not parse, the old
+                    // The text is parsed in the invariant culture. If it does not parse, the old
                     // date stays and nothing is saved or announced.
-                    _Mission_Start = DateTime.Parse(value);
+                    _Mission_Start = DateTime.Parse(value, CultureInfo.InvariantCulture);
                     ArgosConfig.Save();
                     NotifyPropertyChanged("Start");
                 }
@@ -172,13 +174,13 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         {
             get
             {
-                return _Mission_End.ToShortDateString();
+                return _Mission_End.ToString(DateFormat, CultureInfo.InvariantCulture);
             }
             set
             {
                 try
                 {
-                    _Mission_End = DateTime.Parse(value);
+                    _Mission_End = DateTime.Parse(value, CultureInfo.InvariantCulture);
                     ArgosConfig.Save();
                     NotifyPropertyChanged("End");
                 }
@@ -213,6 +215,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             set
             {
                 _Notes = value;
+                ArgosConfig.Save();
                 NotifyPropertyChanged("Notes");
             }
         }
@@ -284,8 +287,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                         // Mission times are seconds after Packet.start, so 86400 gives one day
                         // later. The value passes through a string, which Start parses back in the
                         // current culture.
-                        t.Start = new DateTime(Packet.start.Ticks).AddSeconds(tag.tagConfig.MissionStart).ToString();
-                        t.End = new DateTime(Packet.start.Ticks).AddSeconds(tag.tagConfig.MissionEnd).ToString();
+                        t.Start = new DateTime(Packet.start.Ticks).AddSeconds(tag.tagConfig.MissionStart).ToString(Transmitter.DateFormat, CultureInfo.InvariantCulture);
+                        t.End = new DateTime(Packet.start.Ticks).AddSeconds(tag.tagConfig.MissionEnd).ToString(Transmitter.DateFormat, CultureInfo.InvariantCulture);
                         // Raised once, and only when a matching transmitter was found.
                         On_radiosChanged(EventArgs.Empty);
                         break;
@@ -312,7 +315,12 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         static ArgosConfig()
         {
             data = new ArgosConfigData();
-            Load();
+            // An unreadable file is kept aside, so the next save does not lose its entries.
+            if (!Load() && File.Exists(ConfigFileName))
+            {
+                try { File.Copy(ConfigFileName, ConfigFileName + ".bad", true); }
+                catch { }
+            }
             if (data.Radios.Count == 0)
                 data.Radios.Add(new Transmitter());
         }

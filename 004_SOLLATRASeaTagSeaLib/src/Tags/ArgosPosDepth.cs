@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags
 {
@@ -104,7 +105,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 			this.lat = str[2];
 			this.lon = str[3];
 			this.locationClass = str[4];
-            double.TryParse(str[5], out depth);
+            // The depth has a decimal point, as ToString writes it, whatever the culture.
+            double.TryParse(str[5], NumberStyles.Float, CultureInfo.InvariantCulture, out depth);
 		}//end Parse
 
         /// <summary>
@@ -119,7 +121,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 			output += this.lon + ",";
 			output += this.locationClass + ",";
 			// Trailing comma after depth, as in SamDaily.
-			output += depth.ToString("F2") + ",";
+			output += depth.ToString("F2", CultureInfo.InvariantCulture) + ",";
 			return output;
         }//end ToString
     }

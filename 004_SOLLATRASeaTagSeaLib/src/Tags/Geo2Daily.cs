@@ -80,11 +80,12 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 else
                     dayLength = TimeSpan.FromSeconds(0.0);
             }
-            Double.TryParse(str[3], out vcap_avg);
-            DateTime.TryParse(str[4], out noonTime);
-            Double.TryParse(str[5], out avgtemp);
-            Double.TryParse(str[6], out vsol_avg);
-            Double.TryParse(str[7], out avgmag_amplitude);
+            // ToString writes numbers with a decimal point and the time in en-US.
+            Double.TryParse(str[3], NumberStyles.Float, CultureInfo.InvariantCulture, out vcap_avg);
+            DateTime.TryParse(str[4], CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out noonTime);
+            Double.TryParse(str[5], NumberStyles.Float, CultureInfo.InvariantCulture, out avgtemp);
+            Double.TryParse(str[6], NumberStyles.Float, CultureInfo.InvariantCulture, out vsol_avg);
+            Double.TryParse(str[7], NumberStyles.Float, CultureInfo.InvariantCulture, out avgmag_amplitude);
             
             ushort.TryParse(str[8], out argosTxSns);
         }
@@ -141,11 +142,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             p = "SDPT_GEO2DAILY,";
             p += status + ",";
             p += dayLength.TotalSeconds + ",";
-            p += vcap_avg + ",";
+            p += vcap_avg.ToString(CultureInfo.InvariantCulture) + ",";
             p += noonTime.ToString(CultureInfo.CreateSpecificCulture("en-US")) + ",";
-            p += avgtemp + ",";
-            p += vsol_avg + ",";
-            p += avgmag_amplitude + ",";
+            p += avgtemp.ToString(CultureInfo.InvariantCulture) + ",";
+            p += vsol_avg.ToString(CultureInfo.InvariantCulture) + ",";
+            p += avgmag_amplitude.ToString(CultureInfo.InvariantCulture) + ",";
             p += argosTxSns + ",";
             p += CheckSumOK + "\n";
             return p;

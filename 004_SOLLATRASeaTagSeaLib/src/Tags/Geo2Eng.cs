@@ -68,20 +68,20 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         public Geo2Eng(string[] str)
         {
             format = geoFormat;
-            // The row reader sets type to 14, while the binary reader expects 13.
-            type = 14;
+            type = 13;
             byte.TryParse(str[1], out status);
             int.TryParse(str[2], out serialNumber);
             int.TryParse(str[3], out ArgoxTxSn);
 
             DateTime dt;
-            DateTime.TryParse(str[4], out dt);
+            // ToString writes numbers with a decimal point and the time in en-US.
+            DateTime.TryParse(str[4], CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out dt);
             receptionTime = dt;
 
-            Double.TryParse(str[5], out vsol_avg);
-            Double.TryParse(str[6], out vcap_avg);
-            Double.TryParse(str[7], out avgtemp);
-            Double.TryParse(str[8], out avgmag_amplitude);
+            Double.TryParse(str[5], NumberStyles.Float, CultureInfo.InvariantCulture, out vsol_avg);
+            Double.TryParse(str[6], NumberStyles.Float, CultureInfo.InvariantCulture, out vcap_avg);
+            Double.TryParse(str[7], NumberStyles.Float, CultureInfo.InvariantCulture, out avgtemp);
+            Double.TryParse(str[8], NumberStyles.Float, CultureInfo.InvariantCulture, out avgmag_amplitude);
         }
 
 
@@ -136,10 +136,10 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             p += serialNumber + ",";
             p += ArgoxTxSn + ",";
             p += receptionTime.ToString(CultureInfo.CreateSpecificCulture("en-US")) + ",";
-            p += vsol_avg + ",";
-            p += vcap_avg + ",";
-            p += avgtemp + ",";
-            p += avgmag_amplitude + ",";
+            p += vsol_avg.ToString(CultureInfo.InvariantCulture) + ",";
+            p += vcap_avg.ToString(CultureInfo.InvariantCulture) + ",";
+            p += avgtemp.ToString(CultureInfo.InvariantCulture) + ",";
+            p += avgmag_amplitude.ToString(CultureInfo.InvariantCulture) + ",";
             p += CheckSumOK + "\n";
             return p;
         }

@@ -52,17 +52,17 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         public Geo2Sns(string[] str)
         {
             format = geoFormat;
-            // The row reader sets type to 14, while the binary reader expects 15.
-            type = 14;
+            type = 15;
             byte.TryParse(str[1], out status);
             DateTime dt;
-            DateTime.TryParse(str[2], out dt);
+            // ToString writes the time in en-US.
+            DateTime.TryParse(str[2], CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out dt);
             receptionTime = dt;
-            Double.TryParse(str[3], out temp);
-            Double.TryParse(str[4], out magX);
-            Double.TryParse(str[5], out magY);
-            Double.TryParse(str[6], out magZ);
-            Double.TryParse(str[7], out vSolar);
+            Double.TryParse(str[3], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
+            Double.TryParse(str[4], NumberStyles.Float, CultureInfo.InvariantCulture, out magX);
+            Double.TryParse(str[5], NumberStyles.Float, CultureInfo.InvariantCulture, out magY);
+            Double.TryParse(str[6], NumberStyles.Float, CultureInfo.InvariantCulture, out magZ);
+            Double.TryParse(str[7], NumberStyles.Float, CultureInfo.InvariantCulture, out vSolar);
         }
 
         /// <summary>
@@ -81,9 +81,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             status = getByte(str, i + 1);
             // Seconds since the start epoch, at offset 2.
             receptionTime = start.AddSeconds(getuInt(str, i + 2));
-            // Temperature is read as an unsigned 32-bit value in thousandths, so a raw 12345 gives
-            // 12.345 deg C.
-            temp = getuInt(str, i + 6) * 0.001;
+            // Temperature is a signed 32-bit value in thousandths, so a raw 12345 gives 12.345 deg
+            // C and a raw -1500 gives -1.5.
+            temp = getInt(str, i + 6) * 0.001;
             // Each axis is a signed count of 10 nT, so a raw -300 gives -3000 nT.
             magX = getShort(str, i + 10) * 10;
             magY = getShort(str, i + 12) * 10;
@@ -109,11 +109,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             p = "SDPT_GEO2SNS,";
             p += status + ",";
             p += receptionTime.ToString(CultureInfo.CreateSpecificCulture("en-US")) + ",";
-            p += temp + ",";
-            p += magX + ",";
-            p += magY + ",";
-            p += magZ + ",";
-            p += vSolar + ",";
+            p += temp.ToString(CultureInfo.InvariantCulture) + ",";
+            p += magX.ToString(CultureInfo.InvariantCulture) + ",";
+            p += magY.ToString(CultureInfo.InvariantCulture) + ",";
+            p += magZ.ToString(CultureInfo.InvariantCulture) + ",";
+            p += vSolar.ToString(CultureInfo.InvariantCulture) + ",";
             p += CheckSumOK + "\n";
             return p;
         }

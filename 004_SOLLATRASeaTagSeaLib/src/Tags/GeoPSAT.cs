@@ -212,9 +212,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             DateTime missionStart = Packet.start.AddSeconds(userConfig.MissionStart);
             DateTime missionEnd = Packet.start.AddSeconds(userConfig.MissionEnd);
             TimeSpan missionLength = new TimeSpan(missionEnd.Ticks - missionStart.Ticks);
-            // DateTime.Now is local time while missionEnd is UTC, so remaining is off by the local
-            // UTC offset.
-            TimeSpan remaining = new TimeSpan(missionEnd.Ticks - DateTime.Now.Ticks);
+            // missionEnd is UTC, so the remaining time is taken from the UTC clock.
+            TimeSpan remaining = new TimeSpan(missionEnd.Ticks - DateTime.UtcNow.Ticks);
             string message = "";
             bool warn = false;
 

@@ -41,12 +41,13 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         public GeoSNS(string[] str)
         {
             format = geoSNSFormat;
+            type = 10;
             packetA = new GeoSNSA();
             packetB = new GeoSNSB();
             // Fills both parts from one row in header order; a field that fails to parse keeps its
-            // default.
-            DateTime.TryParse(str[1], out packetA.time);
-            Double.TryParse(str[2], out packetA.temp);
+            // default. ToString writes the time in en-US.
+            DateTime.TryParse(str[1], CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out packetA.time);
+            Double.TryParse(str[2], NumberStyles.Float, CultureInfo.InvariantCulture, out packetA.temp);
             long.TryParse(str[3], out packetA.mag_x);
             long.TryParse(str[4], out packetA.mag_y);
             long.TryParse(str[5], out packetA.mag_z);
@@ -57,9 +58,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 
         public override string ToString()
         {
-            // A semicolon follows the record tag here, unlike the commas used elsewhere; packetA
-            // and packetB must be set, or this throws.
-            string p = "SDPT_GEOSNS;" + packetA.time.ToString(CultureInfo.CreateSpecificCulture("en-US")) + "," + packetA.temp + "," + packetA.mag_x + "," + packetA.mag_y + "," +
+            // packetA and packetB must be set, or this throws.
+            string p = "SDPT_GEOSNS," + packetA.time.ToString(CultureInfo.CreateSpecificCulture("en-US")) + "," + packetA.temp.ToString(CultureInfo.InvariantCulture) + "," + packetA.mag_x + "," + packetA.mag_y + "," +
                 packetA.mag_z + "," + packetB.mag_magnitude + "," + packetB.voltage_solar + "," +
                 packetB.voltage_cap;
             return p;
@@ -129,7 +129,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         public void Parse(string[] str)
         {
             DateTime.TryParse(str[1], out time);
-            Double.TryParse(str[2], out temp);
+            Double.TryParse(str[2], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
             long.TryParse(str[3], out mag_x);
             long.TryParse(str[4], out mag_y);
             long.TryParse(str[5], out mag_z);
@@ -137,7 +137,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 
         public override string ToString()
         {
-            return "SDPT_GEOSNSA," + time.ToString(CultureInfo.CreateSpecificCulture("en-US")) + "," + temp + "," + mag_x + "," + mag_y + "," + mag_z;
+            return "SDPT_GEOSNSA," + time.ToString(CultureInfo.CreateSpecificCulture("en-US")) + "," + temp.ToString(CultureInfo.InvariantCulture) + "," + mag_x + "," + mag_y + "," + mag_z;
         }
     }
 

@@ -119,7 +119,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         public void Parse(string[] str)
         {
             bool.TryParse(str[1], out this.CheckSumOK);
-            DateTime.TryParse(str[2], out histStart);
+            // ToString writes the time in en-US and numbers with a decimal point.
+            DateTime.TryParse(str[2], CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out histStart);
                 
             try
             {
@@ -133,12 +134,12 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 duration = 0;
             }
             int.TryParse(str[4], out depthMin);
-            double.TryParse(str[5], out binSize);
+            double.TryParse(str[5], NumberStyles.Float, CultureInfo.InvariantCulture, out binSize);
 
             // Bins start at element 6; fewer than 25 elements throws.
             for (int i = 6; i < 6 + BIN_COUNT; i++)
             {
-                double.TryParse(str[i], out bins[i - 6]);
+                double.TryParse(str[i], NumberStyles.Float, CultureInfo.InvariantCulture, out bins[i - 6]);
             }
         }//end Parse
 
@@ -162,12 +163,12 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             output += (histStart.ToString(CultureInfo.CreateSpecificCulture("en-US")) + ",");
             output += (h + ":" + m + ",");
             output += (depthMin + ",");
-            output += (binSize.ToString("F1") + ",");
+            output += (binSize.ToString("F1", CultureInfo.InvariantCulture) + ",");
 
             int i;
             for (i = 0; i < BIN_COUNT; i++)
             {
-                output += bins[i].ToString("F1");
+                output += bins[i].ToString("F1", CultureInfo.InvariantCulture);
                 // Hard-coded to BIN_COUNT - 1, so it has to change along with BIN_COUNT.
                 if ((i < 18))
                     output += ",";

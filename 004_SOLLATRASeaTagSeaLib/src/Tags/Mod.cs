@@ -398,6 +398,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             {
             }
 
+            public ModConfig Copy()
+            {
+                return (ModConfig)MemberwiseClone();
+            }
+
             public static bool operator ==(ModConfig a, ModConfig b)
             {
                 // The same reference, including two nulls, counts as equal. The casts to object on
@@ -803,10 +808,10 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                     userConfig.MissionStart = (long)(t.MissionStartCalendar.SelectedDate.Value - Packet.start).TotalSeconds;
                 }
                 // get the mission end time from the UI
-                if (t.MissionEndCalendar.SelectedDate != null)
+                if (t.MissionEndCalendar.SelectedDate != null && d != new DateTime())
                 {
-                    // The mission end is stored only when an end date is selected, so a cleared
-                    // calendar keeps the previous end.
+                    // The mission end is stored only when an end date is selected and its time is
+                    // valid, so a cleared calendar or a bad time keeps the previous end.
                     userConfig.MissionEnd = (long)(d - Packet.start).TotalSeconds;
                 }
 
@@ -839,7 +844,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 if (t.ArchivalRadio.IsChecked.Value == true)
                 {
                     userConfig.TXMode.Tracker = false;
-                    userConfig.TXMode.Archival = false;
+                    userConfig.TXMode.Archival = true;
                     userConfig.TXMode.TxHistActivity = false;
                     // Index 0 is archival only, 1 is archival with daily summaries over real time,
                     // 2 is position and depth only. Any other index leaves TxDaily and TXPosOnly
@@ -988,7 +993,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                     userConfig.MissionStart = (long)(t.MissionStartCalendar.SelectedDate.Value - Packet.start).TotalSeconds;
                 }
             }
-            if (t.MissionEndCalendar.SelectedDate != null)
+            // A bad end time keeps the previous end.
+            if (t.MissionEndCalendar.SelectedDate != null && d != new DateTime())
             {
                 userConfig.MissionEnd = (long)(d - Packet.start).TotalSeconds;
             }
@@ -1443,9 +1449,10 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         public override void doReadConfig(SOLLATRA.SeaTag.SeaLib.Docks.DockControl dock, BackgroundWorker worker, DoWorkEventArgs e)
         {
             base.doReadConfig(dock, worker, e);
-            // After the base read fills tagConfig, userConfig is set to the same instance, so the
-            // screens start from what the tag holds.
-            userConfig = tagConfig;
+            // After the base read fills tagConfig, userConfig gets a copy of it, so the screens
+            // start from what the tag holds. The read after a write leaves it for verifyConfig.
+            if (!dock.verifyingConfig)
+                userConfig = tagConfig.Copy();
         }//doReadConfig
 
         /// <summary>

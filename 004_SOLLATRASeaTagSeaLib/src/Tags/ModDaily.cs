@@ -102,16 +102,17 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             bool.TryParse(data[1], out CheckSumOK);
             ushort.TryParse(data[2], out SN);
             byte.TryParse(data[3], out status);
-            Double.TryParse(data[4], out depthAvg);
-            Double.TryParse(data[5], out depthMax);
-            Double.TryParse(data[6], out depthMin);
-            Double.TryParse(data[7], out accelAvg);
-            Double.TryParse(data[8], out avgTemp);
+            // ToString writes numbers with a decimal point and the time in en-US.
+            Double.TryParse(data[4], NumberStyles.Float, CultureInfo.InvariantCulture, out depthAvg);
+            Double.TryParse(data[5], NumberStyles.Float, CultureInfo.InvariantCulture, out depthMax);
+            Double.TryParse(data[6], NumberStyles.Float, CultureInfo.InvariantCulture, out depthMin);
+            Double.TryParse(data[7], NumberStyles.Float, CultureInfo.InvariantCulture, out accelAvg);
+            Double.TryParse(data[8], NumberStyles.Float, CultureInfo.InvariantCulture, out avgTemp);
             int.TryParse(data[9], out avgmag_amplitude);
             uint.TryParse(data[10], out day_length);
-            DateTime.TryParse(data[11], out noonTime);
-            Double.TryParse(data[12], out vcap_avg);
-            Double.TryParse(data[13], out vsol_avg);
+            DateTime.TryParse(data[11], CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out noonTime);
+            Double.TryParse(data[12], NumberStyles.Float, CultureInfo.InvariantCulture, out vcap_avg);
+            Double.TryParse(data[13], NumberStyles.Float, CultureInfo.InvariantCulture, out vsol_avg);
             ushort.TryParse(data[14], out argosDayCountDown);
             byte.TryParse(data[15], out cdr_depthRange);
         }
@@ -176,17 +177,17 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             str += SN + ",";
             str += status + ",";
 
-            str += depthAvg.ToString("F1") + ",";
-            str += depthMax.ToString("F1") + ",";
-            str += depthMin.ToString("F1") + ",";
-            str += accelAvg.ToString("F3") + ",";
+            str += depthAvg.ToString("F1", CultureInfo.InvariantCulture) + ",";
+            str += depthMax.ToString("F1", CultureInfo.InvariantCulture) + ",";
+            str += depthMin.ToString("F1", CultureInfo.InvariantCulture) + ",";
+            str += accelAvg.ToString("F3", CultureInfo.InvariantCulture) + ",";
 
-            str += avgTemp.ToString("F3") + ",";
+            str += avgTemp.ToString("F3", CultureInfo.InvariantCulture) + ",";
             str += avgmag_amplitude + ",";
             str += day_length + ",";
             str += noonTime.ToString(CultureInfo.CreateSpecificCulture("en-US")) + ",";
-            str += vcap_avg.ToString("F3") + ",";
-            str += vsol_avg.ToString("F3") + ",";
+            str += vcap_avg.ToString("F3", CultureInfo.InvariantCulture) + ",";
+            str += vsol_avg.ToString("F3", CultureInfo.InvariantCulture) + ",";
             str += argosDayCountDown + ",";
             str += cdr_depthRange;
             

@@ -89,9 +89,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 //NOTE: Vsol and Vcap are divided by 1e3, not 1e2!!
                 vsol_avg = (double)getuShort(str, 16, false) / 1e3F;
                 vcap_avg = (double)getuShort(str, 18, false) / 1e3F;
-                // Read unsigned here, unlike ModEng which reads the same offset signed, so a
-                // sub-zero reading will not come out negative.
-                avgTemp = (double)getuShort(str, 20, false) / 1e2F;      
+                // Signed, as in ModEng, so a sub-zero reading comes out negative.
+                avgTemp = (double)getShort(str, 20, false) / 1e2F;      
                 
                 // Stored in tens, so 4800 gives 48000.
                 avgmag_amplitude = (uint)getuShort(str, 22, false) * 10;
@@ -128,14 +127,14 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 time.ToString(CultureInfo.CreateSpecificCulture("en-US")) + "," +
                 noonTime.ToString(CultureInfo.CreateSpecificCulture("en-US")) + "," +
                 dayLength.TotalSeconds + "," +
-                vsol_avg.ToString("F3") + "," +
-                vcap_avg.ToString("F3") + "," +
-                avgTemp.ToString("F3") + "," +
+                vsol_avg.ToString("F3", CultureInfo.InvariantCulture) + "," +
+                vcap_avg.ToString("F3", CultureInfo.InvariantCulture) + "," +
+                avgTemp.ToString("F3", CultureInfo.InvariantCulture) + "," +
                 avgmag_amplitude + "," +
                 cdrRange.ToString() + "," +
                 cdrCountDown.ToString() + "," +
                 rfsdSN + "," +
-                depth.ToString("F2");
+                depth.ToString("F2", CultureInfo.InvariantCulture);
 
 			return output;
         }//end ToString

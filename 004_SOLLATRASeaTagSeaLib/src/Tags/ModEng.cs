@@ -9,7 +9,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 	/// </summary>
 	public class ModEng : Packet
 	{
-		private const string MODENG_FORMAT = "SDPT_MODENG,\"checksum OK\",\"tag status bitfield\",\"tag serial number\",\"argos transmission number\",\"reference date and time\",\"noon date and time\",\"day length\",\"solar panel voltage daily avg. (V)\",\"capacitor voltage daily avg. (V)\",\"temperature daily avg. (deg C)\",\"magnetic field magnitude daily avg (nT)\",\"depth daily avg. (m)\",\"depth (m)\"";
+		private const string MODENG_FORMAT = "SDPT_MODENG,\"checksum OK\",\"tag status bitfield\",\"tag serial number\",\"argos transmission number\",\"reference date and time\",\"noon date and time\",\"day length\",\"solar panel voltage daily avg. (V)\",\"capacitor voltage daily avg. (V)\",\"temperature daily avg. (deg C)\",\"magnetic field magnitude daily avg (nT)\",\"magnetic field magnitude (nT)\",\"depth daily avg. (m)\",\"depth (m)\"";
 		private const string MODENG_DESCRIPTION = "SeaTag Mod Engineering Packet";
 
 		public int signalStrength;				//Signal Strength reported by the base
@@ -130,13 +130,13 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 time.ToString(CultureInfo.CreateSpecificCulture("en-US")) + "," +
                 noonTime.ToString(CultureInfo.CreateSpecificCulture("en-US")) + "," +
                 dayLength.TotalSeconds + "," +
-                vsol_avg.ToString("F3") + "," +
-                vcap_avg.ToString("F3") + "," +
-                avgTemp.ToString("F3") + "," +
+                vsol_avg.ToString("F3", CultureInfo.InvariantCulture) + "," +
+                vcap_avg.ToString("F3", CultureInfo.InvariantCulture) + "," +
+                avgTemp.ToString("F3", CultureInfo.InvariantCulture) + "," +
                 avgmag_amplitude + "," +
                 mag + "," +
-                depthAvg.ToString("F1") + "," +
-                depth.ToString("F2");
+                depthAvg.ToString("F1", CultureInfo.InvariantCulture) + "," +
+                depth.ToString("F2", CultureInfo.InvariantCulture);
 
 			return output;
         }//end ToString

@@ -52,20 +52,25 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         {
             type = 6;
             format = modSN2Format;
-            UInt16.TryParse(s[1], out argosTXSN);
-            DateTime.TryParse(s[2], out time);
-            Double.TryParse(s[3], out depth);
-            Double.TryParse(s[4], out solarV);
-            Double.TryParse(s[5], out capV);
-            Double.TryParse(s[6], out temp);
-            Int32.TryParse(s[7], out magX);
-            Int32.TryParse(s[8], out magY);
-            Int32.TryParse(s[9], out magZ);
-            Double.TryParse(s[10], out accelX);
-            Double.TryParse(s[11], out accelY);
-            Double.TryParse(s[12], out accelZ);
-            Double.TryParse(s[13], out accelDM);
-            Double.TryParse(s[14], out solarV8);
+            // Row order follows the header and ToString: the checksum flag first, numbers with a
+            // decimal point and the time in en-US.
+            bool.TryParse(s[1], out CheckSumOK);
+            UInt16.TryParse(s[2], out argosTXSN);
+            DateTime.TryParse(s[3], CultureInfo.CreateSpecificCulture("en-US"), DateTimeStyles.None, out time);
+            Double.TryParse(s[4], NumberStyles.Float, CultureInfo.InvariantCulture, out depth);
+            Double.TryParse(s[5], NumberStyles.Float, CultureInfo.InvariantCulture, out solarV);
+            Double.TryParse(s[6], NumberStyles.Float, CultureInfo.InvariantCulture, out capV);
+            Double.TryParse(s[7], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
+            // The row holds degrees; temp keeps thousandths, as Parse reads them.
+            temp *= 1000.0;
+            Int32.TryParse(s[8], out magX);
+            Int32.TryParse(s[9], out magY);
+            Int32.TryParse(s[10], out magZ);
+            Double.TryParse(s[11], NumberStyles.Float, CultureInfo.InvariantCulture, out accelX);
+            Double.TryParse(s[12], NumberStyles.Float, CultureInfo.InvariantCulture, out accelY);
+            Double.TryParse(s[13], NumberStyles.Float, CultureInfo.InvariantCulture, out accelZ);
+            Double.TryParse(s[14], NumberStyles.Float, CultureInfo.InvariantCulture, out accelDM);
+            Double.TryParse(s[15], NumberStyles.Float, CultureInfo.InvariantCulture, out solarV8);
         }
 
         public void Parse(byte[] str)
@@ -121,19 +126,19 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             p += CheckSumOK.ToString() + ",";
             p += argosTXSN + ",";
             p += time.ToString(CultureInfo.CreateSpecificCulture("en-US")) + ",";
-            p += depth.ToString("F2") + ",";
-            p += solarV.ToString("F6") + ",";
-            p += capV.ToString("F3") + ",";
-            p += (temp / 1000.0).ToString("F3") + ",";
+            p += depth.ToString("F2", CultureInfo.InvariantCulture) + ",";
+            p += solarV.ToString("F6", CultureInfo.InvariantCulture) + ",";
+            p += capV.ToString("F3", CultureInfo.InvariantCulture) + ",";
+            p += (temp / 1000.0).ToString("F3", CultureInfo.InvariantCulture) + ",";
             p += magX + ",";
             p += magY + ",";
             p += magZ + ",";
 
-            p += accelX.ToString("F3") + ",";
-            p += accelY.ToString("F3") + ",";
-            p += accelZ.ToString("F3") + ",";
-            p += accelDM.ToString("F3") + ",";
-            p += solarV8.ToString("F3") + ",";
+            p += accelX.ToString("F3", CultureInfo.InvariantCulture) + ",";
+            p += accelY.ToString("F3", CultureInfo.InvariantCulture) + ",";
+            p += accelZ.ToString("F3", CultureInfo.InvariantCulture) + ",";
+            p += accelDM.ToString("F3", CultureInfo.InvariantCulture) + ",";
+            p += solarV8.ToString("F3", CultureInfo.InvariantCulture) + ",";
             // The line ends with a trailing comma after the last value.
             return p;
         }

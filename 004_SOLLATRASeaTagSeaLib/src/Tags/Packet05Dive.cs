@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags
 {
@@ -84,7 +85,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             locationClass = str[4];
             // A malformed number leaves AvgMag at 0 rather than throwing, so a zero average may
             // mean unparsable input.
-            Double.TryParse(str[5], out AvgMag);
+            Double.TryParse(str[5], NumberStyles.Float, CultureInfo.InvariantCulture, out AvgMag);
         }
 
         public override String ToString()
@@ -95,9 +96,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             outputString = outputString + lat + ",";
             outputString = outputString + lon + ",";
             outputString = outputString + locationClass + ",";
-            // Two decimals, formatted with the current culture, so the decimal separator can be a
-            // comma and then collide with the field delimiter.
-            outputString = outputString + AvgMag.ToString("F2");
+            // Two decimals with a decimal point whatever the culture, so no comma splits the field.
+            outputString = outputString + AvgMag.ToString("F2", CultureInfo.InvariantCulture);
 
             return outputString;
         }
@@ -176,8 +176,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             lat = str[2];
             lon = str[3];
             locationClass = str[4];
-            Double.TryParse(str[5], out AverageDepth);
-            Double.TryParse(str[6], out MaxDepth);
+            Double.TryParse(str[5], NumberStyles.Float, CultureInfo.InvariantCulture, out AverageDepth);
+            Double.TryParse(str[6], NumberStyles.Float, CultureInfo.InvariantCulture, out MaxDepth);
         }
 
         public override String ToString()
@@ -188,10 +188,10 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             outputString = outputString + lat + ",";
             outputString = outputString + lon + ",";
             outputString = outputString + locationClass + ",";
-            outputString = outputString + AverageDepth.ToString("F2") + ",";
+            outputString = outputString + AverageDepth.ToString("F2", CultureInfo.InvariantCulture) + ",";
             // The line ends with a trailing comma after the maximum depth, unlike
             // ArgosPosMag.ToString.
-            outputString = outputString + MaxDepth.ToString("F2") + ",";
+            outputString = outputString + MaxDepth.ToString("F2", CultureInfo.InvariantCulture) + ",";
 
             return outputString;
         }

@@ -36,18 +36,13 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             Parse(str, 0);
         }
         /// <summary>
-        /// Expects status, time and magnitude at indexes 1 to 3, although the header names only one
-        /// column.
+        /// Expects the magnitude at index 1, the one column that the header and ToString have.
         /// </summary>
         public PosMag(string[] str)
         {
             format = geoFormat;
             type = 22;
-            byte.TryParse(str[1], out status);
-            DateTime dt;
-            DateTime.TryParse(str[2], out dt);
-            receptionTime = dt;
-            Double.TryParse(str[3], out m_avg);
+            Double.TryParse(str[1], out m_avg);
         }
 
         public void Parse(byte[] str, int i)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SOLLATRA.SeaTag.SeaLib.Tags
 {
@@ -90,12 +91,12 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             TimeSpan.TryParse(data[2], out this.noonTime);
             TimeSpan.TryParse(data[3], out this.day_length);
 
-            double.TryParse(data[4], out this.vcap_avg);
-            double.TryParse(data[5], out this.vsol_avg);
+            double.TryParse(data[4], NumberStyles.Float, CultureInfo.InvariantCulture, out this.vcap_avg);
+            double.TryParse(data[5], NumberStyles.Float, CultureInfo.InvariantCulture, out this.vsol_avg);
 
-            double.TryParse(data[6], out this.TempAvg);
-            double.TryParse(data[7], out this.TempMax);
-            double.TryParse(data[8], out this.TempMin);
+            double.TryParse(data[6], NumberStyles.Float, CultureInfo.InvariantCulture, out this.TempAvg);
+            double.TryParse(data[7], NumberStyles.Float, CultureInfo.InvariantCulture, out this.TempMax);
+            double.TryParse(data[8], NumberStyles.Float, CultureInfo.InvariantCulture, out this.TempMin);
             
             byte.TryParse(data[9], out this.chksum);
             bool.TryParse(data[10], out this.CheckSumOK);
@@ -156,11 +157,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             output += (noonTime.ToString() + ",");
             output += (day_length.ToString() + ",");
             // Capacitor voltage is printed with one decimal; solar voltage gets three.
-            output += (vcap_avg.ToString("F1") + ",");
-            output += (vsol_avg.ToString("F3") + ",");
-            output += (TempAvg.ToString("F3") + ",");
-            output += (TempMax.ToString("F3") + ",");
-            output += (TempMin.ToString("F3") + ",");
+            output += (vcap_avg.ToString("F1", CultureInfo.InvariantCulture) + ",");
+            output += (vsol_avg.ToString("F3", CultureInfo.InvariantCulture) + ",");
+            output += (TempAvg.ToString("F3", CultureInfo.InvariantCulture) + ",");
+            output += (TempMax.ToString("F3", CultureInfo.InvariantCulture) + ",");
+            output += (TempMin.ToString("F3", CultureInfo.InvariantCulture) + ",");
             
             output += (chksum.ToString() + ",");
             // Every line ends with a trailing comma, so a split yields an extra empty element.

@@ -190,10 +190,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 
                 if (!dock.verifyingConfig)
                 {
-                    // This assigns the reference, so both fields then point to the same
-                    // BasicConfig instance. Field writes through one are visible through the
-                    // other.
-                    basicConfigUser = basicConfig;
+                    // A copy, so the user's edits stay apart from what the tag holds and the read
+                    // after a write has something to be compared with.
+                    basicConfigUser = basicConfig.Copy();
                 }
 
                 // The dock is set idle before the warning, because MessageBox.Show blocks until
@@ -340,6 +339,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                     HWRev = SWRev = -1;
                     UID = Srate = 0;
                     IDFactorySet = "";
+                }
+
+                public BasicConfig Copy()
+                {
+                    return (BasicConfig)MemberwiseClone();
                 }
 
                 /// <summary>
@@ -1102,6 +1106,26 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                             if (timeoutcount < 5) dock.CmdOut(dock.protocol.cmd_AD("B", DataField.LP));
                         }
                     }
+                }
+
+                // Each type 2 is joined with an immediately following type 3 into one GeoSNS. A
+                // type 2 without one, including the last entry where i + 1 throws, is dropped.
+                for (int i = 0; i < tmplist.Count; i++)
+                {
+                    if (tmplist[i].type == 2)
+                    {
+                        try
+                        {
+                            if (tmplist[i + 1].type == 3)
+                            {
+                                postproc.Add(new GeoSNS((GeoSNSA)tmplist[i], (GeoSNSB)tmplist[i + 1]));
+                                // Skips the type 3 just consumed.
+                                i++;
+                            }
+                        }
+                        catch { }
+                    }
+                    else postproc.Add(tmplist[i]);
                 }
 
                 //Now just dump into a packets list, log.processLog() will do the rest of the work now

@@ -39,11 +39,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks.UI
                 Directory.CreateDirectory("ComsLogs");
             }
 
-            // CreateNew throws if the file already exists. The name has one-second resolution and
-            // a 12-hour clock with no AM/PM, e.g. 3_5_24_01_07_09. So two windows in the same
-            // second, or the same time 12 hours apart on the same day, collide.
-            RawInFile = new FileStream(String.Format("ComsLogs\\ComsLogIn{0}.txt", DateTime.Now.ToString("M_d_y_hh_mm_ss")), FileMode.CreateNew);
-            RawOutFile = new FileStream(String.Format("ComsLogs\\ComsLogOut{0}.txt", DateTime.Now.ToString("M_d_y_hh_mm_ss")), FileMode.CreateNew);
+            // CreateNew throws if the file already exists. The name has a 24-hour clock and
+            // millisecond resolution, e.g. 3_5_24_13_07_09_250, so a window opened right after
+            // another, while that one still holds its files, gets names of its own.
+            RawInFile = new FileStream(String.Format("ComsLogs\\ComsLogIn{0}.txt", DateTime.Now.ToString("M_d_y_HH_mm_ss_fff")), FileMode.CreateNew);
+            RawOutFile = new FileStream(String.Format("ComsLogs\\ComsLogOut{0}.txt", DateTime.Now.ToString("M_d_y_HH_mm_ss_fff")), FileMode.CreateNew);
             OutWriter = new StreamWriter(RawOutFile);
             InWriter = new StreamWriter(RawInFile);
             this.OutWriter.WriteLine(DateTime.Now.Date);
@@ -62,9 +62,10 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks.UI
                 Directory.CreateDirectory("ComsLogs");
             }
 
-            // Create overwrites any log with the same name instead of throwing.
-            RawInFile = new FileStream(String.Format("ComsLogs\\ComsLogIn{0}.txt",DateTime.Now.ToString("M_d_y_hh_mm_ss")), FileMode.Create);
-            RawOutFile = new FileStream(String.Format("ComsLogs\\ComsLogOut{0}.txt", DateTime.Now.ToString("M_d_y_hh_mm_ss")), FileMode.Create);
+            // Create overwrites any log with the same name instead of throwing; the millisecond
+            // 24-hour name keeps the logs of the window being replaced apart.
+            RawInFile = new FileStream(String.Format("ComsLogs\\ComsLogIn{0}.txt",DateTime.Now.ToString("M_d_y_HH_mm_ss_fff")), FileMode.Create);
+            RawOutFile = new FileStream(String.Format("ComsLogs\\ComsLogOut{0}.txt", DateTime.Now.ToString("M_d_y_HH_mm_ss_fff")), FileMode.Create);
             OutWriter = new StreamWriter(RawOutFile);
             InWriter = new StreamWriter(RawInFile);
             // Each log starts with today's date (time part midnight).

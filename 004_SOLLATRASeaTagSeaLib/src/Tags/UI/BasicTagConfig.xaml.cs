@@ -115,6 +115,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
             // back.
             BatteryStack.Visibility = System.Windows.Visibility.Hidden;
             SensorSamleGroup.Visibility = System.Windows.Visibility.Visible;
+            DPOnlyCheckBox.IsEnabled = true;
 
             switch (tag._Model)
             {
@@ -148,8 +149,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                 case Tags.Tag.TagModel.SGEO2:
                     freeMem = logTotal - bConfig.ExpectedPacketCount;
                     // For these models the rate boxes are disabled and daily-packets-only is
-                    // forced on; a later model that does not set IsEnabled keeps them disabled
-                    // until UpdateSrate or the checkbox re-enables them.
+                    // forced on; the reset above enables the checkbox again for a later model,
+                    // and UpdateSrate the boxes.
                     SrateHours.IsEnabled = false;
                     SrateMins.IsEnabled = false;
                     SrateSeconds.IsEnabled = false;
@@ -372,36 +373,44 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                 DPOnlyCheckBox.IsChecked = false;
                 SrateHours.IsEnabled = true;
                 SrateMins.IsEnabled = true;
+                SrateSeconds.IsEnabled = true;
                 SrateHours.Text = hours.ToString();
                 SrateMins.Text = minutes.ToString();
                 SrateSeconds.Text = seconds.ToString();
 
 
-                switch (IOConnections.dockController.tag._Model)
+                // A period above one day gives zero samples per day; the label is then cleared.
+                try
                 {
-                    case Tags.Tag.TagModel.SMOD:
-                        maxDays = (int)(freeMem / (86400 / srate));
-                        // Unlike UpdateMaxLogDays, this path tests for HighResAccelControl equal
-                        // to 1 and divides by 8, so the label can change once the boxes are
-                        // edited.
-                        if ((IOConnections.dockController.tag as Mod).userConfig.HighResAccelControl == 1)
-                            maxDays /= 8;
-                        break;
-                    case Tags.Tag.TagModel.SMOD_B:
-                        maxDays = (int)(freeMem / (86400 / srate));
-                        if ((IOConnections.dockController.tag as Mod).userConfig.HighResAccelControl == 1)
-                            maxDays /=8;
-                        break;
-                    case Tags.Tag.TagModel.SMOD_C:
-                        maxDays = (int)(freeMem / (86400 / srate));
-                        if ((IOConnections.dockController.tag as Mod).userConfig.HighResAccelControl == 1)
-                            maxDays /=8;
-                        break;
-                    default:
-                        // There is no try here, so a srate above 86400 or a zero total packet size
-                        // throws out of Update.
-                        maxDays = (int)(freeMem / (dailyPacketSize + sensorPacketSize * (86400 / srate)));
-                        break;
+                    switch (IOConnections.dockController.tag._Model)
+                    {
+                        case Tags.Tag.TagModel.SMOD:
+                            maxDays = (int)(freeMem / (86400 / srate));
+                            // Unlike UpdateMaxLogDays, this path tests for HighResAccelControl equal
+                            // to 1 and divides by 8, so the label can change once the boxes are
+                            // edited.
+                            if ((IOConnections.dockController.tag as Mod).userConfig.HighResAccelControl == 1)
+                                maxDays /= 8;
+                            break;
+                        case Tags.Tag.TagModel.SMOD_B:
+                            maxDays = (int)(freeMem / (86400 / srate));
+                            if ((IOConnections.dockController.tag as Mod).userConfig.HighResAccelControl == 1)
+                                maxDays /=8;
+                            break;
+                        case Tags.Tag.TagModel.SMOD_C:
+                            maxDays = (int)(freeMem / (86400 / srate));
+                            if ((IOConnections.dockController.tag as Mod).userConfig.HighResAccelControl == 1)
+                                maxDays /=8;
+                            break;
+                        default:
+                            maxDays = (int)(freeMem / (dailyPacketSize + sensorPacketSize * (86400 / srate)));
+                            break;
+                    }
+                }
+                catch (DivideByZeroException)
+                {
+                    MaxLogDays.Content = "";
+                    return;
                 }
 
                 years = (double)maxDays / 365.0;
@@ -521,9 +530,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                     CESRComboBox.SelectedIndex = 0;
                     break;
                 default:
-                    // Any unlisted value shows the Custom entry; choosing it also writes 389 into
-                    // userConfig through the selection handler.
+                    // Any unlisted value shows the Custom entry. The selection handler is off
+                    // meanwhile, so the tag's own value is not overwritten with 389.
+                    CESRComboBox.SelectionChanged -= CESRComboBox_SelectionChanged;
                     CESRComboBox.SelectedIndex = 3;
+                    CESRComboBox.SelectionChanged += CESRComboBox_SelectionChanged;
                     ((ComboBoxItem)CESRComboBox.Items[3]).Visibility = Visibility.Visible;
                     break;
             }

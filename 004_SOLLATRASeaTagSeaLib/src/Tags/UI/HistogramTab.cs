@@ -203,6 +203,13 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
             {
                 return;
             }
+            catch (ArgumentOutOfRangeException)
+            {
+                // Parts too large for a TimeSpan are out of range too.
+                this.startTextH.Background = Brushes.Red;
+                this.startTextM.Background = Brushes.Red;
+                this.startTextS.Background = Brushes.Red;
+            }
         }
 
         private void updateDuration(object sender, TextChangedEventArgs e)
@@ -264,6 +271,12 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
             catch (NullReferenceException)
             {
                 return;
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+                this.durationTextH.Background = Brushes.Red;
+                this.durationTextM.Background = Brushes.Red;
+                this.durationTextS.Background = Brushes.Red;
             }
         }
 

@@ -62,7 +62,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
         public void updateArgosIDList(object sender, EventArgs e)
         {
             autoUIUpdate = true;
-            int oldSelectedItemIndex = ArgosIDList.SelectedIndex;
+            string oldSelected = ArgosIDList.SelectedItem == null ? null : ((ComboBoxItem)ArgosIDList.SelectedItem).Content.ToString();
             ArgosIDList.Items.Clear();
             ComboBoxItem newEntry = new ComboBoxItem();
             newEntry.Content = "Don't transmit";
@@ -78,7 +78,19 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                 }
             }
 
-            ArgosIDList.SelectedIndex = oldSelectedItemIndex;
+            // The selection is restored by its ID; an ID the list does not hold, as the one Update
+            // appends for a loaded tag, is appended again.
+            int index = -1;
+            for (int i = 0; i < ArgosIDList.Items.Count; i++)
+                if (((ComboBoxItem)ArgosIDList.Items[i]).Content.ToString() == oldSelected)
+                    index = i;
+            if (index < 0 && oldSelected != null)
+            {
+                newEntry = new ComboBoxItem();
+                newEntry.Content = oldSelected;
+                index = ArgosIDList.Items.Add(newEntry);
+            }
+            ArgosIDList.SelectedIndex = index;
             autoUIUpdate = false;
         }
 
@@ -817,9 +829,10 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
             this.MissionEndBox.Visibility = Visibility.Visible;
             this.ReleaseOptionsGroupBox.Visibility = Visibility.Visible;
             this.DatesBox.Visibility = Visibility.Visible;
-            // Checking archival always resets the end date to 30 days from today, which overwrites
-            // any loaded end date.
-            this.MissionEndCalendar.SelectedDate = DateTime.Today + new TimeSpan(30, 0, 0, 0);
+            // Checking archival resets the end date to 30 days from today, except while Update
+            // shows a loaded tag's own end date.
+            if (!autoUIUpdate)
+                this.MissionEndCalendar.SelectedDate = DateTime.Today + new TimeSpan(30, 0, 0, 0);
             this.DataTransmissionBox.Visibility = Visibility.Visible;
             this.DataPacketsBox.Visibility = Visibility.Visible;
             this.TransmitSettingsBox.Visibility = Visibility.Visible;
@@ -840,7 +853,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                     this.Geo2RTMode.SelectedIndex = -1;
                     this.Geo2RTPSATMode.Visibility = Visibility.Hidden;
                 }
-                else if (tag._Model == Tags.Tag.TagModel.SGEO2)
+                else if (tag._Model == Tags.Tag.TagModel.MOD_PERC1)
                 {
                     this.PTLoopsPanel.Visibility = Visibility.Hidden;
                     this.PTDaysPanel.Visibility = Visibility.Hidden;
@@ -888,8 +901,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
             this.MissionEndBox.Visibility = Visibility.Visible;
             this.ReleaseOptionsGroupBox.Visibility = Visibility.Visible;
             this.DatesBox.Visibility = Visibility.Visible;
-            // The end date is always reset to 30 days from today, as in the archival handler.
-            this.MissionEndCalendar.SelectedDate = DateTime.Today + new TimeSpan(30, 0, 0, 0);
+            // The end date is reset to 30 days from today, as in the archival handler.
+            if (!autoUIUpdate)
+                this.MissionEndCalendar.SelectedDate = DateTime.Today + new TimeSpan(30, 0, 0, 0);
 
             this.DataTransmissionBox.Visibility = Visibility.Visible;
             this.DataPacketsBox.Visibility = Visibility.Visible;
