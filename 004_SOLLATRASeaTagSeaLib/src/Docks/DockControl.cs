@@ -1256,8 +1256,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
             bool ackReceived = false;
             // The command is resent until it is acknowledged or retryCnt tries are used. Each try
             // waits up to timeout milliseconds.
-            // Framed for ZDOCK the same way as CmdOut.
-            if (_dockType == DockTypes.ZDOCK)
+            // Framed for ZDOCK the same way as CmdOut, which ZDockControl frames for every command.
+            if (_dockType == DockTypes.ZDOCK || this is ZDockControl)
                 cmd = "ATDU" + cmd.Length + '\r' + cmd;
             while ((!ackReceived) && (retryCnt > 0))
             {
@@ -1290,7 +1290,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
             cmdReceptionEvents[Protocol.Command.OK.ToString()].Reset();
 
             bool okReceived = false;
-            if (_dockType == DockTypes.ZDOCK)
+            if (_dockType == DockTypes.ZDOCK || this is ZDockControl)
                 cmd = "ATDU" + cmd.Length + '\r' + cmd;
             while ((!okReceived) && (retryCnt > 0))
             {
