@@ -91,8 +91,8 @@ namespace SeaDock
             foreach (string s in simpleNames)
             {
                 // Each name from SerialPort.GetPortNames is matched, in its brackets, against the
-                // device names, so COM1 does not match "(COM10)". A port with no match is still listed, with "Not Available" as its
-                // tooltip.
+                // device names, so COM1 does not match "(COM10)". A port with no match is still
+                // listed, with "Not Available" as its tooltip.
                 if (s.Contains("COM"))
                 {
                     bool foundMatch = false;
