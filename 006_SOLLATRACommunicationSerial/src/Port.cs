@@ -5,8 +5,8 @@ using System.IO.Ports;
 using System.Runtime.CompilerServices;
 
 /// <summary>
-/// SOLLATRA.Communication.Serial.Port. Implements a serialPort port for OpenSOLLATRA communication.
-/// Uses System.IO.Ports.serialPort.
+/// SOLLATRA.Communication.Serial.Port. Implements a serial port for OpenSOLLATRA communication.
+/// Uses System.IO.Ports.SerialPort.
 /// </summary>
 namespace SOLLATRA.Communication.Serial
 {
@@ -281,22 +281,22 @@ namespace SOLLATRA.Communication.Serial
         /// </summary>
         public event RXDataHandler RxData
         {
-            // Synchronized locks this instance, so concurrent add and remove on c do not lose a
-            // subscriber.
+            // Synchronized locks this instance, so concurrent add and remove on rxDataHandlers do
+            // not lose a subscriber.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { c += value; }
+            add { rxDataHandlers += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { c -= value; }
+            remove { rxDataHandlers -= value; }
         }
 
         /// <summary>
         /// Delegate for RXData
         /// </summary>
         public delegate void RXDataHandler (object sender, System.EventArgs e);
-        private RXDataHandler c;
+        private RXDataHandler rxDataHandlers;
 
         /// <summary>
-        /// Call back from System.IO.Ports.serialPort to notify DataRecieved.
+        /// Call back from System.IO.Ports.SerialPort to notify DataRecieved.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -304,7 +304,7 @@ namespace SOLLATRA.Communication.Serial
         {
             // With no subscriber the bytes are left unread in the input buffer, not consumed. The
             // subscribers are taken once, so an unsubscribe on another thread cannot null them here.
-            RXDataHandler handler = c;
+            RXDataHandler handler = rxDataHandlers;
             if (handler != null)
             {
                 int iLen;
