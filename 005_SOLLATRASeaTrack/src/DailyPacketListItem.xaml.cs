@@ -72,10 +72,10 @@ namespace SOLLATRA.SeaTrack
                 _dayLength.Content  = data[11];
                 _avgTemp.Content    = data[12];
                 // The field holds an integer in thousandths of a volt, so "3712" is shown as
-                // 3.712. It is formatted with InvariantCulture so that the parse back at line 81
-                // reads the same text.
+                // 3.712. It is formatted with InvariantCulture so that the parse back below reads
+                // the same text.
                 _avgCapV.Content    = (int.Parse(data[13]) / 1000.0).ToString(CultureInfo.InvariantCulture);
-                _avgSolV.Content    = (int.Parse(data[14]) / 1000.0).ToString(CultureInfo.InvariantCulture); ;
+                _avgSolV.Content    = (int.Parse(data[14]) / 1000.0).ToString(CultureInfo.InvariantCulture);
                 _avgMag.Content     = data[15];	    
 
                 // The typed fields are parsed back from the label contents, so the labels must be
@@ -110,80 +110,6 @@ namespace SOLLATRA.SeaTrack
                 _avgSolV.Content    = "";
                 _avgMag.Content     = "";
             }
-        }
-    }
-
-
-
-
-    /// <summary>
-    /// Interaction logic for SensorPacketListItem.xaml
-    /// </summary>
-    public partial class SensorPacketListItem : UserControl
-    {
-        public DateTime _time;		// embedded packet time
-        public double _temp;		// temperaur (C)
-        public double _capV;		// capacitor voltage (V)
-        public double _solarV;		// solar panel voltage (V)
-        public int _magX;		    // magnet x
-        public int _magY;		    // magnet y
-        public int _magZ;		    // magnet z
-        public int _magAmp;		    // magnet amplitude
-
-
-
-
-        public SensorPacketListItem()
-        {
-            InitializeComponent();
-        }
-
-        public SensorPacketListItem(string line)
-        {
-            // Unlike the daily row, nothing here is caught. A short or malformed line throws out
-            // of the constructor to the caller.
-            string[] data = line.Split(',');	    // Parse line into individual values
-            _time = DateTime.Parse(data[1], CultureInfo.CreateSpecificCulture("en-US")); // Decimal point could be "." or ",", depending on specific culture settings
-            _temp = double.Parse(data[2], CultureInfo.InvariantCulture);			// Fix by specifying "InvariantCulture"
-            _capV = int.Parse(data[3]) / 1000.0;
-            _solarV = int.Parse(data[4]) / 1000.0;
-            _magX = int.Parse(data[5]);
-            _magY = int.Parse(data[6]);
-            _magZ = int.Parse(data[7]);
-            _magAmp = int.Parse(data[8]);
-
-            // perform temp-mag compensation if selected
-            //
-            if (ApplicationConfig.data.magTempCompensation)
-            {
-                // Each axis and the amplitude are compensated on their own against the same packet
-                // temperature.
-                _magX   = MagTempCompensation.compensate(_temp, _magX);
-                _magY   = MagTempCompensation.compensate(_temp, _magY);
-                _magZ   = MagTempCompensation.compensate(_temp, _magZ);
-                _magAmp = MagTempCompensation.compensate(_temp, _magAmp);
-            }
-
-            // The labels exist only after InitializeComponent, so UpdateTextFields must follow it.
-            InitializeComponent();
-            UpdateTextFields();
-        }
-
-
-
-        // Update the text fields within this list item according to current values
-        public void UpdateTextFields()
-        {
-            // The date is always built as month/day/year, whatever the current culture.
-            date.Content    = _time.Month + "/" + _time.Day + "/" + _time.Year;
-            time.Content    = _time.ToShortTimeString();
-            temp.Content    = _temp.ToString("F", CultureInfo.InvariantCulture);
-            capV.Content    = _capV.ToString("F", CultureInfo.InvariantCulture);
-            solarV.Content  = _solarV.ToString("F", CultureInfo.InvariantCulture);
-            magX.Content    = _magX;
-            magY.Content    = _magY;
-            magZ.Content    = _magZ;
-            mag.Content     = _magAmp;
         }
     }
 }

@@ -14,10 +14,10 @@ namespace SOLLATRA.SeaTrack
         public Point boundingBoxStart;
         public Point boundingBoxEnd;
         public short drawState = 0;
-        public double latMin = new double();
-        public double latMax = new double();
-        public double lonMin = new double();
-        public double lonMax = new double();
+        public double latMin;
+        public double latMax;
+        public double lonMin;
+        public double lonMax;
         private const int xOffsetAtlantic = 304;
         private const int yOffset = 168;
         public int magOffset;
@@ -525,13 +525,12 @@ namespace SOLLATRA.SeaTrack
         {
 
 
-            // Despite its name, this holds a longitude checked against ±180.
-            double lat;
+            double lon;
             try
             {
 
-                lat = Double.Parse(fixLonValueText.Text);
-                if (lat < -180 || lat > 180)
+                lon = Double.Parse(fixLonValueText.Text);
+                if (lon < -180 || lon > 180)
                 {
                     fixLonValueText.Background = Brushes.Red;
                     fixLonLine.Visibility = Visibility.Hidden;
@@ -541,8 +540,8 @@ namespace SOLLATRA.SeaTrack
                     fixLonValueText.Background = Brushes.White;
                     fixLonLine.Y1 = 0;
                     fixLonLine.Y2 = mapCanvas.Height;
-                    fixLonLine.X1 = lonToX(lat);
-                    fixLonLine.X2 = lonToX(lat);
+                    fixLonLine.X1 = lonToX(lon);
+                    fixLonLine.X2 = lonToX(lon);
                     fixLonLine.Visibility = Visibility.Visible;
 
                 }
@@ -775,8 +774,6 @@ namespace SOLLATRA.SeaTrack
 
         public void plotPoint(PositionListItem item, Brush brush)
         {
-            double lon = lonToX(item._lon);
-
             Ellipse ell = new Ellipse();
             ell.StrokeThickness = 5;
             ell.Width = 5;
@@ -870,7 +867,7 @@ namespace SOLLATRA.SeaTrack
             //check to see if int
             try
             {
-                int temp = System.Int32.Parse(this.fixMagOffValueText.Text);
+                System.Int32.Parse(this.fixMagOffValueText.Text);
                 this.fixMagOffValueText.Background = Brushes.White;
             }
             catch
