@@ -31,8 +31,7 @@ namespace SeaDock
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(ApplicationConfigData));
                 reader = new StreamReader(ConfigFileName);
-                ApplicationConfigData loaded = (ApplicationConfigData)serializer.Deserialize(reader);
-                data = loaded;
+                data = (ApplicationConfigData)serializer.Deserialize(reader);
             }
             catch
             {
@@ -60,7 +59,7 @@ namespace SeaDock
         {
             get
             {
-                return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + @"SeaTag_settings.config";
+                return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\SeaTag_settings.config";
             }
         }
     }

@@ -280,21 +280,21 @@ namespace SeaDock
         {
             if (e.oldState == DockControl.OperationState.ReadConfig && e.newState == DockControl.OperationState.Idle)
             {
-                switch ((int)IOConnections.dockController.tag._Model)
+                switch (IOConnections.dockController.tag._Model)
                 {
                     // these models get all tabs + mission settings
-                    case 101:
-                    case 102:
-                    case 103:
+                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SMOD:
+                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SMOD_B:
+                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SMOD_C:
                         MissionSettingsTab.Visibility = System.Windows.Visibility.Visible;
                         HistogramTab.Visibility = System.Windows.Visibility.Visible;
                         AdvancedSettingsTab.Visibility = System.Windows.Visibility.Visible;
                         HeartDisplay.Visibility = System.Windows.Visibility.Hidden;
                         break;
                     // these models get mission settings
-                    case 111:
-                    case 112:
-                    case 132:
+                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SGEO2:
+                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.SGEO2B:
+                    case SOLLATRA.SeaTag.SeaLib.Tags.Tag.TagModel.MOD_PERC1:
                         MissionSettingsTab.Visibility = System.Windows.Visibility.Visible;
                         break;
                     // all other models don't get mission setting tab
@@ -369,7 +369,6 @@ namespace SeaDock
 
         private void Window_Activated(object sender, EventArgs e)
         {
-            SOLLATRA.SeaTag.SeaLib.Docks.UI.RawCommsDisplay commDisplay = IOConnections.dockController.rawCommsDisplay;
         }
 
         private void Start_Tab_GotFocus(object sender, RoutedEventArgs e)

@@ -191,14 +191,14 @@ namespace SeaDock
             string portName = "COM" + p.id;
 
             //Check off which port should be connected
-            foreach (RadioButton port in Ports.Children)
+            foreach (RadioButton button in Ports.Children)
             {
-                if (port.Content != null && port.Content.ToString() == portName)
+                if (button.Content != null && button.Content.ToString() == portName)
                 {
                     if (p.Open())
                     {
-                        port.IsEnabled = true;
-                        port.IsChecked = true;
+                        button.IsEnabled = true;
+                        button.IsChecked = true;
                     }
                 }
             }
@@ -214,16 +214,16 @@ namespace SeaDock
                 return;
 
             //Ensure the config matches our port
-            foreach (RadioButton port in Ports.Children)
+            foreach (RadioButton button in Ports.Children)
             {
-                if (port.Content != null && port.Content.ToString() == PortName)
+                if (button.Content != null && button.Content.ToString() == PortName)
                 {
                     if (PortName != "Closed")
-                        port.IsEnabled = false;
+                        button.IsEnabled = false;
                 }
                 else
                 {
-                    port.IsEnabled = true;
+                    button.IsEnabled = true;
                 }
             }
         }

@@ -15,7 +15,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 
         public byte status;
         public int serialNumber;
-        public int ArgoxTxSn;
+        public int ArgosTxSn;
         public DateTime receptionTime;
         public double vsol_avg;
         public double vcap_avg;
@@ -71,7 +71,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             type = 13;
             byte.TryParse(str[1], out status);
             int.TryParse(str[2], out serialNumber);
-            int.TryParse(str[3], out ArgoxTxSn);
+            int.TryParse(str[3], out ArgosTxSn);
 
             DateTime dt;
             // ToString writes numbers with a decimal point and the time in en-US.
@@ -102,7 +102,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             // The serial number is an unsigned 16-bit value widened to int, so it ranges from 0 to
             // 65535.
             serialNumber = getuShort(str, i + 2);
-            ArgoxTxSn = getuShort(str, i + 4);
+            ArgosTxSn = getuShort(str, i + 4);
             // Seconds since the start epoch, at offset 6.
             receptionTime = start.AddSeconds(getuInt(str, i + 6));
             vsol_avg = getuShort(str, i + 10) * 0.001;
@@ -134,7 +134,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             p = "SDPT_GEO2ENG,";
             p += status + ",";
             p += serialNumber + ",";
-            p += ArgoxTxSn + ",";
+            p += ArgosTxSn + ",";
             p += receptionTime.ToString(CultureInfo.CreateSpecificCulture("en-US")) + ",";
             p += vsol_avg.ToString(CultureInfo.InvariantCulture) + ",";
             p += vcap_avg.ToString(CultureInfo.InvariantCulture) + ",";

@@ -80,7 +80,7 @@ namespace SeaDock.User_Interface.Widgets
             BackgroundWorker worker = sender as BackgroundWorker;
             List<Packet> packets = new List<Packet>(); // Holds all parsed packets
             List<int> packetRows = new List<int>(); // The data row each packet was parsed from
-            List<int> tempDepth = new List<int>(); //Used to find median signal strength
+            List<int> signalStrengths = new List<int>(); //Used to find median signal strength
             int medianSig = 0;
             string mfgStats = "";
             int sensorIndex = 0;
@@ -119,18 +119,18 @@ namespace SeaDock.User_Interface.Widgets
 
                     //Add signal strength to list of strengths
                     if (signalStr != -9999)
-                        tempDepth.Add(signalStr);
+                        signalStrengths.Add(signalStr);
 
                     // The first decoded byte picks the packet class. 0x0B, 0x0D and 0x14 are 11,
                     // 13 and 20 in decimal, which are the type numbers mfgSortPackets groups on as
                     // engineering packets.
                     byte[] buff = parsePacket(data[i], sensorIndex, sensorEnd);
-                    switch (buff[0])
+                    switch ((Packet.Types)buff[0])
                     {
-                        case 0x00:
+                        case Packet.Types.unknown:
                             packets.Add(new Undefined(buff));
                             break;
-                        case 0x04:
+                        case Packet.Types.SDPT_MODDAILY:
                             packets.Add(new ModDaily(buff));
                             try
                             {
@@ -145,43 +145,43 @@ namespace SeaDock.User_Interface.Widgets
                                 //Don't change SN
                             }
                             break;
-                        case 0x05:
+                        case Packet.Types.SDPT_MODSNS:
                             packets.Add(new ModSNS(buff));
                             break;
-                        case 0x06:
+                        case Packet.Types.SDPT_MODSN2:
                             packets.Add(new ModSN2(buff));
                             break;
-                        case 0x07:
+                        case Packet.Types.SDPT_HST_DEPTH:
                             packets.Add(new Hst_Depth(buff));
                             break;
-                        case 0x0B:
+                        case Packet.Types.SDPT_MODENG:
                             packets.Add(new ModEng(buff, signalStr));
                             break;
-                        case 0x0C:
+                        case Packet.Types.SDPT_POSDPT:
                             packets.Add(new ArgosPosDepth(buff));
                             break;
-                        case 0x12:
+                        case Packet.Types.SDPT_HRA_GS:
                             packets.Add(new AccelGforceTS(buff));
                             break;
-                        case 0x11:
+                        case Packet.Types.SDPT_HRA_TS:
                             packets.Add(new Accel3AxisTS(buff));
                             break;
-                        case 0x13:
+                        case Packet.Types.SDPT_HRA_3XMS:
                             packets.Add(new AccelMeanStdTS(buff));
                             break;
-                        case 0x14:
+                        case Packet.Types.SDPT_MODEN3:
                             packets.Add(new ModEn3(buff, signalStr));
                             break;
-                        case 0x0E:
+                        case Packet.Types.SDPT_GEO2DAILY:
                             packets.Add(new Geo2Daily(buff));
                             break;
-                        case 0x0D:
+                        case Packet.Types.SDPT_GEO2ENG:
                             packets.Add(new Geo2Eng(buff, signalStr));
                             break;
-                        case 0x0F:
+                        case Packet.Types.SDPT_GEO2SNS:
                             packets.Add(new Geo2Sns(buff));
                             break;
-                        case 0x16:
+                        case Packet.Types.SDPT_POSMAG:
                             packets.Add(new PosMag(buff));
                             break;
 
@@ -193,19 +193,18 @@ namespace SeaDock.User_Interface.Widgets
                 }
                 catch (Exception ex)
                 {
-                    String s = ex.Message;
-                    Console.WriteLine(s);
+                    Console.WriteLine(ex.Message);
                 }
             }
             //Make sure at least one good packet was parsed
             if (packets.Count > 0)
             {
                 //Calculate median signal strength
-                int[] depthArr = tempDepth.ToArray();
-                Array.Sort(depthArr);
+                int[] sortedSignals = signalStrengths.ToArray();
+                Array.Sort(sortedSignals);
                 // Takes the upper middle value for an even count. For example, sorted strengths
                 // -120, -110, -100, -90 give index 2, which is -100.
-                medianSig = depthArr[depthArr.Length/2];
+                medianSig = sortedSignals[sortedSignals.Length/2];
 
                 //Calculate per tag reception statistics
                 mfgStats = calculateMfgStatistics(packets);
@@ -331,36 +330,36 @@ namespace SeaDock.User_Interface.Widgets
             {
                 int found = -1;
 
-                if (packets[i].type == 11)
+                if (packets[i].type == (byte)Packet.Types.SDPT_MODENG)
                 {
                     //Find the group for this ModEng serial number
                     for (int j = 0; j < groups.Count; j++)
                     {
-                        if (groups[j][0].type == 11 && ((ModEng)groups[j][0]).sn == ((ModEng)packets[i]).sn)
+                        if (groups[j][0].type == (byte)Packet.Types.SDPT_MODENG && ((ModEng)groups[j][0]).sn == ((ModEng)packets[i]).sn)
                         {
                             found = j;
                             break;
                         }
                     }
                 }
-                else if (packets[i].type == 20)
+                else if (packets[i].type == (byte)Packet.Types.SDPT_MODEN3)
                 {
                     //Find the group for this ModEn3 serial number
                     for (int j = 0; j < groups.Count; j++)
                     {
-                        if (groups[j][0].type == 20 && ((ModEn3)groups[j][0]).sn == ((ModEn3)packets[i]).sn)
+                        if (groups[j][0].type == (byte)Packet.Types.SDPT_MODEN3 && ((ModEn3)groups[j][0]).sn == ((ModEn3)packets[i]).sn)
                         {
                             found = j;
                             break;
                         }
                     }
                 }
-                else if (packets[i].type == 13)
+                else if (packets[i].type == (byte)Packet.Types.SDPT_GEO2ENG)
                 {
                     //Find the group for this Geo2Eng serial number
                     for (int j = 0; j < groups.Count; j++)
                     {
-                        if (groups[j][0].type == 13 && ((Geo2Eng)groups[j][0]).serialNumber == ((Geo2Eng)packets[i]).serialNumber)
+                        if (groups[j][0].type == (byte)Packet.Types.SDPT_GEO2ENG && ((Geo2Eng)groups[j][0]).serialNumber == ((Geo2Eng)packets[i]).serialNumber)
                         {
                             found = j;
                             break;
@@ -388,11 +387,11 @@ namespace SeaDock.User_Interface.Widgets
             for (int i = 0; i < groups.Count; i++)
             {
                 bool remove = false;
-                if (groups[i][0].type == 11)
+                if (groups[i][0].type == (byte)Packet.Types.SDPT_MODENG)
                     remove = groups[i].Count == 1 || ((ModEng)groups[i][0]).sn == 0;
-                else if (groups[i][0].type == 20)
+                else if (groups[i][0].type == (byte)Packet.Types.SDPT_MODEN3)
                     remove = groups[i].Count == 1 || ((ModEn3)groups[i][0]).sn == 0;
-                else if (groups[i][0].type == 13)
+                else if (groups[i][0].type == (byte)Packet.Types.SDPT_GEO2ENG)
                     remove = groups[i].Count == 1 || ((Geo2Eng)groups[i][0]).serialNumber == 0;
 
                 if (remove)
@@ -417,17 +416,17 @@ namespace SeaDock.User_Interface.Widgets
                 ModEngStatistics stat = new ModEngStatistics();
                 Packet first = packets[i][0];
 
-                if (first.type == 11)
+                if (first.type == (byte)Packet.Types.SDPT_MODENG)
                 {
                     stat.tagType = "MOD";
                     stat.tagSN = ((ModEng)first).sn;
                 }
-                else if (first.type == 20)
+                else if (first.type == (byte)Packet.Types.SDPT_MODEN3)
                 {
                     stat.tagType = "MOD";
                     stat.tagSN = ((ModEn3)first).sn;
                 }
-                else if (first.type == 13)
+                else if (first.type == (byte)Packet.Types.SDPT_GEO2ENG)
                 {
                     stat.tagType = "GEO2";
                     stat.tagSN = ((Geo2Eng)first).serialNumber;
@@ -446,19 +445,19 @@ namespace SeaDock.User_Interface.Widgets
                     int txSn;
                     int signal;
 
-                    if (p.type == 11)
+                    if (p.type == (byte)Packet.Types.SDPT_MODENG)
                     {
                         txSn = ((ModEng)p).argosTxSn;
                         signal = ((ModEng)p).signalStrength;
                     }
-                    else if (p.type == 20)
+                    else if (p.type == (byte)Packet.Types.SDPT_MODEN3)
                     {
                         txSn = ((ModEn3)p).argosTxSn;
                         signal = ((ModEn3)p).signalStrength;
                     }
-                    else if (p.type == 13)
+                    else if (p.type == (byte)Packet.Types.SDPT_GEO2ENG)
                     {
-                        txSn = ((Geo2Eng)p).ArgoxTxSn;
+                        txSn = ((Geo2Eng)p).ArgosTxSn;
                         signal = ((Geo2Eng)p).SignalStrength;
                     }
                     else
@@ -620,7 +619,7 @@ namespace SeaDock.User_Interface.Widgets
                
         private bool saveLog(List<Packet> packets, List<int> packetRows, int medianSig, string mfgStats)
         {
-            int errors = 0;
+            int goodPackets = 0;
 
             //Open files
             StreamWriter outFile;            
@@ -639,14 +638,12 @@ namespace SeaDock.User_Interface.Widgets
             //Count up packets with a good checksum
             for (int i = 0; i < packets.Count; i++)
             {
-                // Despite its name, errors counts packets whose checksum is OK. The header prints
-                // it that way.
                 if (packets[i].CheckSumOK)
-                    errors++;
+                    goodPackets++;
             }
 
             //Print header
-            outFile.Write(header(this.index.Keys.ToArray(), errors, packets.Count, medianSig, mfgStats));
+            outFile.Write(header(this.index.Keys.ToArray(), goodPackets, packets.Count, medianSig, mfgStats));
 
             //Print log
             for (int i = 0; i < this.data.Count; i++)
@@ -675,7 +672,7 @@ namespace SeaDock.User_Interface.Widgets
             return true;
         }
 
-        private string header(string[] argosDef, int errors, int total, int medianSignalStrength, string mfgStats)
+        private string header(string[] argosDef, int goodPackets, int total, int medianSignalStrength, string mfgStats)
         {
             string s = "";
             s += " Example Marine Instruments LLC SeaTag Log File\r\n";
@@ -687,7 +684,7 @@ namespace SeaDock.User_Interface.Widgets
             s += " Tag Serial number: " + SN + "\r\n";
             s += " Tag Argos ID: " + AID + "\r\n";
             s += " Median argos transmit signal strength: " + medianSignalStrength + "\r\n";
-            s += " Packets with checksum OK: " + errors + "/" + total + "\r\n";
+            s += " Packets with checksum OK: " + goodPackets + "/" + total + "\r\n";
             s += " ------Manufacturing Statistics-------\r\n";
             s += mfgStats + "\r\n";
             s += " ------Packet definitions-------\r\n";
@@ -704,19 +701,19 @@ namespace SeaDock.User_Interface.Widgets
             }
 
             // Default instances are created only to read each packet class's format line.
-            s = s + ((Packet)new ModDaily()).format + "\r\n";
-            s = s + ((Packet)new ModSN2()).format + "\r\n";
-            s = s + ((Packet)new ModSNS()).format + "\r\n";
-            s = s + ((Packet)new Hst_Depth()).format + "\r\n";
-            s = s + ((Packet)new ModEng()).format + "\r\n";
-            s = s + ((Packet)new ArgosPosDepth()).format + "\r\n";
-            s = s + ((Packet)new Accel3AxisTS()).format + "\r\n";
-            s = s + ((Packet)new AccelGforceTS()).format + "\r\n";
-            s = s + ((Packet)new AccelMeanStdTS()).format + "\r\n";
-            s = s + ((Packet)new ModEn3()).format + "\r\n";
-            s = s + ((Packet)new Geo2Daily()).format + "\r\n";
-            s = s + ((Packet)new Geo2Eng()).format + "\r\n";
-            s = s + ((Packet)new Geo2Sns()).format + "\r\n";
+            s = s + new ModDaily().format + "\r\n";
+            s = s + new ModSN2().format + "\r\n";
+            s = s + new ModSNS().format + "\r\n";
+            s = s + new Hst_Depth().format + "\r\n";
+            s = s + new ModEng().format + "\r\n";
+            s = s + new ArgosPosDepth().format + "\r\n";
+            s = s + new Accel3AxisTS().format + "\r\n";
+            s = s + new AccelGforceTS().format + "\r\n";
+            s = s + new AccelMeanStdTS().format + "\r\n";
+            s = s + new ModEn3().format + "\r\n";
+            s = s + new Geo2Daily().format + "\r\n";
+            s = s + new Geo2Eng().format + "\r\n";
+            s = s + new Geo2Sns().format + "\r\n";
 
             s += " ------Beginning of log (Import the following as a semi-comma delimited file into Excel or similar)-------\r\n";
 
