@@ -1243,7 +1243,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
                 port.WriteTimeout = -1;
             }
 
-            if ((object)rawCommsDisplay != null)
+            if (rawCommsDisplay != null)
                 rawCommsDisplay.AddOutStr_safe(cmd);
         }
 
@@ -1271,7 +1271,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
                         throw new InvalidOperationException();
                     }
                 }
-                if ((object)rawCommsDisplay != null)
+                if (rawCommsDisplay != null)
                     rawCommsDisplay.AddOutStr_safe(cmd);
 
                 if (WaitCmd(Protocol.Command.ACK, timeout))
@@ -1299,7 +1299,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
                     if (port.Write(cmd) == 0)
                         throw new InvalidOperationException();
                 }
-                if ((object)rawCommsDisplay != null)
+                if (rawCommsDisplay != null)
                     rawCommsDisplay.AddOutStr_safe(cmd);
 
                 // During a firmware upload the boot loader answers with ACK instead of OK.

@@ -103,7 +103,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             for (int i = 0; i < BIN_COUNT; i++)
             {
                 // Each bin byte is scaled so that maxUChar reads as 100 %.
-                bins[i] = (double)100 * ((double)str[i + 11] / (double)maxUChar);
+                bins[i] = 100 * (str[i + 11] / (double)maxUChar);
             }
 
             CheckSumOK = checkSum(str);

@@ -515,7 +515,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             basicConfig.DailyPacketSize = 0;
             basicConfig.ExpectedPacketCount = 0;
             basicConfig.Clock = 0;
-            basicConfig.ClockOffset = (double)0.0;
+            basicConfig.ClockOffset = 0.0;
 
             ID = 1;
             basicConfig.IDFactorySet = basicConfigUser.IDFactorySet = ID.ToString();
@@ -527,7 +527,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             // Mission times are seconds since Packet.start in UTC. By default the mission starts
             // now and ends 7 days later.
             tagConfig.MissionStart = userConfig.MissionStart = (long)(DateTime.Now.ToUniversalTime() - Packet.start).TotalSeconds;
-            tagConfig.MissionEnd = userConfig.MissionEnd = (long)(DateTime.Now.AddDays((double)7.0).ToUniversalTime() - Packet.start).TotalSeconds;
+            tagConfig.MissionEnd = userConfig.MissionEnd = (long)(DateTime.Now.AddDays(7.0).ToUniversalTime() - Packet.start).TotalSeconds;
             tagConfig.HistDuration = userConfig.HistDuration = 0;
             tagConfig.Argos_ID = userConfig.Argos_ID = "0";
             tagConfig.TXDays = userConfig.TXDays = 60;
@@ -565,7 +565,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
         /// <returns></returns>
         public static byte DataTxModeToByte(DataTXMode t)
         {
-            byte r = (byte)0;
+            byte r = 0;
             if ( t.Archival ) {
                 r |= TX_ARCHIVAL;
             }
@@ -727,24 +727,24 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             HistogramTab v = (HistogramTab)sender;
 
             short S, M, H;
-            S = (short)0;
+            S = 0;
             short.TryParse(v.startTextS.Text,out S);
-            M = (short)0;
+            M = 0;
             short.TryParse(v.startTextM.Text,out M);
-            H = (short)0;
+            H = 0;
             short.TryParse(v.startTextH.Text,out H);
             short TS, TM, TH;
-            TS = (short)0;
+            TS = 0;
             short.TryParse(v.durationTextS.Text,out TS);
-            TM = (short)0;
+            TM = 0;
             short.TryParse(v.durationTextM.Text,out TM);
-            TH = (short)0;
+            TH = 0;
             short.TryParse(v.durationTextH.Text,out TH);
             // The start and duration are seconds since midnight. For example, 06:00:00 gives
-            // 21600. Parts are parsed as short and widened to int before multiplying, so 3600 × H
-            // cannot overflow a short.
-            this.userConfig.HistStartTime = (int)S + 60 * (int)M + 3600 * (int)H;
-            this.userConfig.HistDuration = (int)TS + 60 * (int)TM + 3600 * (int)TH;
+            // 21600. The short parts are widened to int before multiplying, so 3600 × H cannot
+            // overflow a short.
+            this.userConfig.HistStartTime = S + 60 * M + 3600 * H;
+            this.userConfig.HistDuration = TS + 60 * TM + 3600 * TH;
             // IsChecked.Value throws if the radio is in the indeterminate (null) state.
             this.userConfig.HistLocalTime = v.localRadio.IsChecked.Value;
 
@@ -767,8 +767,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             if (t.ShelfMissionRadio.IsChecked.Value == true)
             {
                 // shelfmission has none of the structures
-                userConfig.TxMode = (byte)0;
-                userConfig.MissionStart = (long)(0L);
+                userConfig.TxMode = 0;
+                userConfig.MissionStart = 0;
             }
             else if (t.ArchivalTrackingRadio.IsChecked.Value == true)
             {
@@ -817,7 +817,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 
                 // The surface-detect bits are rebuilt from scratch on every call, so an unchecked
                 // box clears its bit.
-                userConfig.SurfaceDetect = (ushort)0;
+                userConfig.SurfaceDetect = 0;
 
                 if (t.SSD_VerticalCheck.IsChecked.Value == true)
                 {
@@ -965,7 +965,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             userConfig.TxMode = DataTxModeToByte(userConfig.TXMode);
 
             //Reset the Surface Detect configuration byte
-            userConfig.SurfaceDetect = (ushort)0;
+            userConfig.SurfaceDetect = 0;
             //Set the individual bits in the surface detect byte from UI and indivdudal fields
             if (t.SSD_VerticalCheck.IsChecked.Value == true)
             {
@@ -984,7 +984,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             if (t.ShelfMissionRadio.IsChecked.Value == true)
             {
                 // shelfmission has none of the structures
-                userConfig.MissionStart = (long)(0L);
+                userConfig.MissionStart = 0;
             }
             else
             {
@@ -1268,8 +1268,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 questionableValues = true;
                 verifyString += "# Argos ID set to \"0\"\r\n";
             }
-            // The literal bounds 60 and 365 match TX_DAYS_RMIN and TX_DAYS_RMAX.
-            if ((this.userConfig.TXDays < 60) || (this.userConfig.TXDays > 365))
+            if ((this.userConfig.TXDays < TX_DAYS_RMIN) || (this.userConfig.TXDays > TX_DAYS_RMAX))
             {
                 questionableValues = true;                      //out of the range of typical values
                 verifyString += "# " + TX_DAYS_WARNING + "\r\n";
@@ -1317,19 +1316,18 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 questionableValues = true;
                 verifyString += "# Transmit condition(s) have been enabled. Default is no condition set, appropriate for transmissions while detached from the animal.\r\n";
             }
-            // The literal bounds 3 and 30 match CDR_DAYS_RMIN and CDR_DAYS_RMAX. In this check a
-            // CDR setting of 0 falls below 3 and is warned about.
-            if ((userConfig.CDRDays < 3) || (userConfig.CDRDays > 30))
+            // In this check a CDR setting of 0 falls below CDR_DAYS_RMIN and is warned about.
+            if ((userConfig.CDRDays < CDR_DAYS_RMIN) || (userConfig.CDRDays > CDR_DAYS_RMAX))
             {
                 questionableValues = true;
                 verifyString += "# " + CDR_DAYS_WARNING + "\r\n";
             }
-            if ((userConfig.PT_Days < 3) || (userConfig.PT_Days > 21))
+            if ((userConfig.PT_Days < PT_DAYS_RMIN) || (userConfig.PT_Days > PT_DAYS_RMAX))
             {
                 questionableValues = true;
                 verifyString += "# " + PT_DAYS_WARNING + "\r\n";
             }
-            if ((userConfig.PT_Loops < 5) || (userConfig.PT_Loops > 10))
+            if ((userConfig.PT_Loops < PT_LOOPS_RMIN) || (userConfig.PT_Loops > PT_LOOPS_RMAX))
             {
                 questionableValues = true;
                 verifyString += "# " + PT_LOOPS_WARNING + "\r\n";
@@ -1629,9 +1627,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             log = log + "PT_Days (priority transmission): " + this.tagConfig.PT_Days + "\r\n";
 
             log = log + "High-res acceleration compression: " + this.tagConfig.HighResAccelCompression + "\r\n";
-            // Bit 0 of the control byte is the HRA_ON bit and bit 1 is the HRA_STORE bit.
-            log = log + "High-res acceleration enabled: " + ((this.tagConfig.HighResAccelControl & (byte)1) == (byte)1) + "\r\n";
-            log = log + "High-res acceleration storing: " + ((this.tagConfig.HighResAccelControl & (byte)2) == (byte)2) + "\r\n";
+            log = log + "High-res acceleration enabled: " + ((this.tagConfig.HighResAccelControl & HRA_ON) == HRA_ON) + "\r\n";
+            log = log + "High-res acceleration storing: " + ((this.tagConfig.HighResAccelControl & HRA_STORE) == HRA_STORE) + "\r\n";
             log = log + "High-res acceleration statistics argos transmission: " + this.tagConfig.TXMode.TxHraGstat + "\r\n";
 
             log += "------------------------------------------------------------------------------\r\n\r\n";

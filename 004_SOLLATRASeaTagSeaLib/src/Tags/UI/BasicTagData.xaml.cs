@@ -59,10 +59,10 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
             Tag.BasicConfig bConfig = tag.basicConfig;
 
             Model.Content = tag._Model.ToString();
-            HWRev.Content = ((double)bConfig.HWRev * 1).ToString();
+            HWRev.Content = bConfig.HWRev.ToString();
 
             // SWRev is held in hundredths, e.g. 215 is shown as 2.15.
-            SWVer.Content = bConfig.SWRev / (double)100;
+            SWVer.Content = bConfig.SWRev / 100.0;
 
             // Clock counts seconds from Packet.start, and the same instant is shown as separate
             // time and date labels.
@@ -81,11 +81,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                 {
                     // For daily-packet models the count is scaled by packet size before taking the
                     // percentage of LogTotal, matching the free-memory rule in BasicTagConfig.
-                    Memory.Value = (double)bConfig.ExpectedPacketCount * (double)bConfig.DailyPacketSize / (double)bConfig.LogTotal * (double)100;
+                    Memory.Value = (double)bConfig.ExpectedPacketCount * bConfig.DailyPacketSize / bConfig.LogTotal * 100;
                 }
                 else
                 {
-                    Memory.Value = (double)bConfig.ExpectedPacketCount / (double)bConfig.LogTotal * (double)100;     
+                    Memory.Value = (double)bConfig.ExpectedPacketCount / bConfig.LogTotal * 100;     
                 }
             }
             catch

@@ -577,20 +577,20 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
             this.TX_DepthHistCheck.IsChecked = false;
             this.TX_SensorCheck.IsChecked = false;
             this.TX_SummaryCheck.IsChecked = true;
-            this.TX_DaysText.Text = ((ushort)365).ToString();
-            this.ATXREPText.Text = ((ushort)45).ToString();
-            this.AVTXDText.Text = ((ushort)300).ToString();
+            this.TX_DaysText.Text = Mod.TX_DAYS_DEFAULT.ToString();
+            this.ATXREPText.Text = Mod.TX_REP_DEFAULT.ToString();
+            this.AVTXDText.Text = Mod.TX_CURRENT_DEFAULT.ToString();
             this.TX_PosOnlyCheck.IsChecked = true;
             this.SSD_VerticalCheck.IsChecked = false;
             this.SSD_DepthCheck.IsChecked = false;
             this.SSD_RFCheck.IsChecked = false;
             this.MissionStartCalendar.SelectedDate = DateTime.Today;
             this.MissionEndCalendar.SelectedDate = DateTime.Today.AddMonths(2);
-            this.CDR_DaysText.Text = ((ushort)10).ToString();
+            this.CDR_DaysText.Text = Mod.CDR_DAYS_DEFAULT.ToString();
             this.CDR_EnableCheckbox.IsChecked = true;
             this.CDR_DaysText.IsEnabled = true;
-            this.PTLoopsText.Text = ((ushort)7).ToString();
-            this.PTDaysText.Text = ((ushort)3).ToString();
+            this.PTLoopsText.Text = Mod.PT_LOOPS_DEFAULT.ToString();
+            this.PTDaysText.Text = Mod.PT_DAYS_DEFAULT.ToString();
             this.HraEnableCheckbox.IsChecked = false;
             this.HraStatsEnableCheckBox.IsEnabled = false;
             this.HraCompressionTextBox.IsEnabled = false;
@@ -1079,11 +1079,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                 // Colour scale: green is the default of 300, light green is 300–400, yellow is
                 // 200–299 or 401–1000, and red is outside 200–1000. Any value that parses is still
                 // stored.
-                if (newValue == 300)
+                if (newValue == Mod.TX_CURRENT_DEFAULT)
                     AVTXDText.Background = Brushes.Green;
-                else if (newValue > 1000 || newValue < 200)
+                else if (newValue > Mod.TX_CURRENT_MAX || newValue < Mod.TX_CURRENT_MIN)
                     AVTXDText.Background = Brushes.Red;
-                else if (newValue <= 400 && newValue >= 300)
+                else if (newValue <= Mod.TX_CURRENT_RMAX && newValue >= Mod.TX_CURRENT_RMIN)
                     AVTXDText.Background = Brushes.LightGreen;
                 else
                     AVTXDText.Background = Brushes.Yellow;
@@ -1104,19 +1104,19 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
         {
             try
             {
-                ushort temp = ushort.Parse(PTLoopsText.Text);
+                ushort newValue = ushort.Parse(PTLoopsText.Text);
                 // Green is the default of 7, light green is 5–10, yellow is 1–4 or 11–100, and red
                 // is 0 or above 100.
-                if (temp == 7)
+                if (newValue == Mod.PT_LOOPS_DEFAULT)
                     PTLoopsText.Background = Brushes.Green;
-                else if (temp > 100 || temp < 1)
+                else if (newValue > Mod.PT_LOOPS_MAX || newValue < Mod.PT_LOOPS_MIN)
                     PTLoopsText.Background = Brushes.Red;
-                else if (temp <= 10 && temp >= 5)
+                else if (newValue <= Mod.PT_LOOPS_RMAX && newValue >= Mod.PT_LOOPS_RMIN)
                     PTLoopsText.Background = Brushes.LightGreen;
                 else
                     PTLoopsText.Background = Brushes.Yellow;
 
-                tag.userConfig.PT_Loops = temp;
+                tag.userConfig.PT_Loops = newValue;
             }
             catch (Exception err)
             {
@@ -1130,19 +1130,19 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
         {
             try
             {
-                ushort temp = ushort.Parse(PTDaysText.Text);
+                ushort newValue = ushort.Parse(PTDaysText.Text);
                 // Green is the default of 3, light green is 4–21, yellow is 1–2, and red is 0 or
                 // above 100.
-                if (temp == 3)
+                if (newValue == Mod.PT_DAYS_DEFAULT)
                     PTDaysText.Background = Brushes.Green;
-                else if (temp > 100 || temp < 1)
+                else if (newValue > Mod.PT_DAYS_MAX || newValue < Mod.PT_DAYS_MIN)
                     PTDaysText.Background = Brushes.Red;
-                else if (temp <= 21 && temp >= 3)
+                else if (newValue <= Mod.PT_DAYS_RMAX && newValue >= Mod.PT_DAYS_RMIN)
                     PTDaysText.Background = Brushes.LightGreen;
                 else
                     PTDaysText.Background = Brushes.Yellow;
 
-                tag.userConfig.PT_Days = temp;
+                tag.userConfig.PT_Days = newValue;
             }
             catch (Exception err)
             {
@@ -1159,11 +1159,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                 ushort newValue = ushort.Parse(CDR_DaysText.Text);
                 // Green is the default of 10, light green is 3–30, yellow is 1–2 or 31–1000, and
                 // red is 0 or above 1000.
-                if (newValue == 10)
+                if (newValue == Mod.CDR_DAYS_DEFAULT)
                     CDR_DaysText.Background = Brushes.Green;
-                else if (newValue > 1000 || newValue < 1)
+                else if (newValue > Mod.CDR_DAYS_MAX || newValue < Mod.CDR_DAYS_MIN)
                     CDR_DaysText.Background = Brushes.Red;
-                else if (newValue <= 30 && newValue >= 3)
+                else if (newValue <= Mod.CDR_DAYS_RMAX && newValue >= Mod.CDR_DAYS_RMIN)
                     CDR_DaysText.Background = Brushes.LightGreen;
                 else
                     CDR_DaysText.Background = Brushes.Yellow;
@@ -1185,11 +1185,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                 ushort newValue = ushort.Parse(TX_DaysText.Text);
                 // Green is the default of 365, light green is 60–364, yellow is 1–59 or 366–10000,
                 // and red is 0 or above 10000.
-                if (newValue == 365)
+                if (newValue == Mod.TX_DAYS_DEFAULT)
                     TX_DaysText.Background = Brushes.Green;
-                else if (newValue > 10000 || newValue < 1)
+                else if (newValue > Mod.TX_DAYS_MAX || newValue < Mod.TX_DAYS_MIN)
                     TX_DaysText.Background = Brushes.Red;
-                else if (newValue <= 365 && newValue >= 60)
+                else if (newValue <= Mod.TX_DAYS_RMAX && newValue >= Mod.TX_DAYS_RMIN)
                     TX_DaysText.Background = Brushes.LightGreen;
                 else
                     TX_DaysText.Background = Brushes.Yellow;
@@ -1211,11 +1211,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags.UI
                 ushort newValue = ushort.Parse(ATXREPText.Text);
                 // This box uses the lighter brushes, and its default of 45 shares light green with
                 // the range 45–120. Below 2 or above 120 is pink, and 2–44 is light yellow.
-                if (newValue == 45)
+                if (newValue == Mod.TX_REP_DEFAULT)
                     ATXREPText.Background = Brushes.LightGreen;
-                else if (newValue > 120 || newValue < 2)
+                else if (newValue > Mod.TX_REP_MAX || newValue < Mod.TX_REP_MIN)
                     ATXREPText.Background = Brushes.LightPink;
-                else if (newValue <= 120 && newValue >= 45)
+                else if (newValue <= Mod.TX_REP_RMAX && newValue >= Mod.TX_REP_RMIN)
                     ATXREPText.Background = Brushes.LightGreen;
                 else
                     ATXREPText.Background = Brushes.LightYellow;
