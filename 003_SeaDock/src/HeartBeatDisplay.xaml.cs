@@ -124,7 +124,7 @@ namespace SeaDock
             VoltageText.Content = hb.CapacitorVoltage.ToString(CultureInfo.InvariantCulture) + "V";
             // Readings of 2.2 V or lower count as low battery and take over the bar with the red
             // blink.
-            if(hb.CapacitorVoltage <= 2.2)
+            if(hb.CapacitorVoltage <= SOLLATRA.SeaTag.SeaLib.Tags.Tag.minConnectVoltage)
             {
                 VoltageBar.Foreground = Brushes.Red;
                 _lowBat = true;
@@ -136,8 +136,8 @@ namespace SeaDock
                 _lowBat = false;
                 // Maps 2.2–3.0 V onto 0–100; for example 2.6 V gives (2.6 - 2.2) / 0.8 = 0.5, so
                 // 50. Readings above 3.0 V give more than 100.
-                double max = 3.0 - 2.2;
-                double normalized = (hb.CapacitorVoltage - 2.2)/max;
+                double range = SOLLATRA.SeaTag.SeaLib.Tags.Tag.maxVoltage - SOLLATRA.SeaTag.SeaLib.Tags.Tag.minConnectVoltage;
+                double normalized = (hb.CapacitorVoltage - SOLLATRA.SeaTag.SeaLib.Tags.Tag.minConnectVoltage)/range;
                 vBarValue = normalized*100.0;
             }
         }

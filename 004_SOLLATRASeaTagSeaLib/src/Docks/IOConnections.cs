@@ -30,10 +30,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
         {
             portOpened = false;
             dockPort = new SOLLATRA.Communication.Serial.Port();
-            int id = 0;
             // An unreadable name gives 0, and Check also turns a port that is not present into 0;
             // id 0 means "no port" everywhere below.
-            id = PortnameToID(DockConfig.data.DockCommPort);
+            int id = PortnameToID(DockConfig.data.DockCommPort);
             if (!SOLLATRA.Communication.Serial.Port.Check(id))
             {
                 id = 0;

@@ -33,8 +33,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Positioning
                 while (!rd.EndOfStream)
                 {
                     String s = rd.ReadLine();
-                    String[] sa = new String[2];
-                    sa = s.Split('\t');
+                    String[] sa = s.Split('\t');
                     // More than 201 lines, or a malformed line, throws and leaves initialized
                     // false. Entries read before that point stay in the table.
                     calTable[i++] = new calTableEntry
@@ -60,8 +59,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Positioning
                 // The casts truncate. For example, 23.7 C reads entry 123 (23 C), and 1000 x
                 // 1.0234 gives 1023. An index outside 0..200 or an unloaded table returns mag
                 // unchanged.
-                int rslt = (int)(mag * calTable[(int)(temp + 100.0)].mult);
-                return rslt;
+                return (int)(mag * calTable[(int)(temp + 100.0)].mult);
             } catch {
                 return mag;
             }
