@@ -99,10 +99,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Connectors
             catch (Exception)
             {
             }
-            string xmlTag = xmlData;
             // Bad credentials come back as body text, not as an HTTP error, so this match must
             // keep its exact spelling.
-            if (xmlTag.Contains("authentification error"))
+            if (xmlData.Contains("authentification error"))
             {
                 throw new ApplicationException("Invalid username or password");
             }
@@ -280,8 +279,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Connectors
             catch (Exception)
             {
             }
-            string xmlTag = xmlData.ToString();
-            if (xmlTag.Contains("authentification error"))
+            if (xmlData.Contains("authentification error"))
             {
                 throw new ApplicationException("Invalid username or password");
             }

@@ -56,8 +56,8 @@ namespace SOLLATRA.SeaTag.SeaLib.Positioning
         public static string magMatch(DateTime day, double lon, int magStr, double latMax, double latMin)
         {
             string response = "";
-            string PythonScriptAddress = "Resources\\geomag_search\\geomag_search.exe";
-            ProcessStartInfo startInfo = new ProcessStartInfo(PythonScriptAddress);
+            string helperPath = "Resources\\geomag_search\\geomag_search.exe";
+            ProcessStartInfo startInfo = new ProcessStartInfo(helperPath);
             startInfo.RedirectStandardOutput = true;
             startInfo.CreateNoWindow = true;
             startInfo.WorkingDirectory = "Resources\\geomag_search";
@@ -100,9 +100,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Positioning
         public static string latitudeMatch(int year, int month, int day, double lon, double dayLength)
         {
             string response = "";
-            string PythonScriptAddress = "Resources\\daylen_search\\daylen_search.exe";
+            string helperPath = "Resources\\daylen_search\\daylen_search.exe";
             // No WorkingDirectory is set, so this helper runs in the caller's current directory.
-            ProcessStartInfo startInfo = new ProcessStartInfo(PythonScriptAddress);
+            ProcessStartInfo startInfo = new ProcessStartInfo(helperPath);
 
             // Positional arguments: year month day dayLength lon.
             startInfo.Arguments = year + " " + month + " " + day + " " + dayLength + " " + lon;
