@@ -233,7 +233,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 warn = true;
                 message += "# Argos ID set to \"0\"\r\n";
             }
-            if (userConfig.TXDays < 60 || userConfig.TXDays > 365)
+            if (userConfig.TXDays < TX_DAYS_RMIN || userConfig.TXDays > TX_DAYS_RMAX)
             {
                 warn = true;
                 message += "# Transmit Days warning: ARGOS transmit days out of typical range. Too few days may limit data recovery unecessarily. Too many days can cause high ultimate transmit charges.\r\n";
@@ -266,12 +266,12 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 warn = true;
                 message += "# Mission set to start on: " + missionStart.ToShortDateString() + ".\r\n";
             }
-            if (userConfig.AVTXd < 300 || userConfig.AVTXd > 400)
+            if (userConfig.AVTXd < TX_CURRENT_RMIN || userConfig.AVTXd > TX_CURRENT_RMAX)
             {
                 warn = true;
                 message += "# Transmit current out of typical range. Currents of more than 400mA can provide better protection against adverse circumstances, but tags should be individually tested. Currents of 200-250mA can maximize number of messages or position fixes, but elevate the risk of signal loss is signal degradation occurs.\r\n";
             }
-            if (userConfig.ATXrep != 45)
+            if (userConfig.ATXrep != TX_REP_DEFAULT)
             {
                 warn = true;
                 message += "# ARGOS transmit repeat period out of normal range. Please set as assigned by Service ARGOS to your program, typically 45 sec.\r\n";
@@ -306,17 +306,17 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
                 warn = true;
                 message += "# Argos ID set to \"0\"\r\n";
             }
-            if (userConfig.TXDays < 60 || userConfig.TXDays > 365)
+            if (userConfig.TXDays < TX_DAYS_RMIN || userConfig.TXDays > TX_DAYS_RMAX)
             {
                 warn = true;
                 message += "# Transmit Days warning: ARGOS transmit days out of typical range. Too few days may limit data recovery unecessarily. Too many days can cause high ultimate transmit charges.\r\n";
             }
-            if (userConfig.AVTXd < 300 || userConfig.AVTXd > 400)
+            if (userConfig.AVTXd < TX_CURRENT_RMIN || userConfig.AVTXd > TX_CURRENT_RMAX)
             {
                 warn = true;
                 message += "# Transmit current out of typical range. Currents of more than 400mA can provide better protection against adverse circumstances, but tags should be individually tested. Currents of 200-250mA can maximize number of messages or position fixes, but elevate the risk of signal loss is signal degradation occurs.\r\n";
             }
-            if (userConfig.ATXrep != 45)
+            if (userConfig.ATXrep != TX_REP_DEFAULT)
             {
                 warn = true;
                 message += "# ARGOS transmit repeat period out of normal range. Please set as assigned by Service ARGOS to your program, typically 45 sec.\r\n";
@@ -440,9 +440,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
 
             dock.CmdOut_handshake(dock.tag, dock.protocol.cmd_AD(dock.tag.ID.ToString(), Protocol.DataField.E), 1, 3000);
             DateTime waitStart = DateTime.Now;
-            // Waits up to 100 s for the tag to answer OK or NO. Each pass polls for up to 1 s, so
-            // it can run slightly past 100 s.
-            while ((DateTime.Now - waitStart).TotalSeconds < 100)
+            // Waits up to ERASE_TIME_SECONDS (100 s) for the tag to answer OK or NO. Each pass
+            // polls for up to 1 s, so it can run slightly past that.
+            while ((DateTime.Now - waitStart).TotalSeconds < ERASE_TIME_SECONDS)
             {
                 if (dock.WaitCmd(Protocol.Command.OK, 500) || dock.WaitCmd(Protocol.Command.NO, 500))
                     break;

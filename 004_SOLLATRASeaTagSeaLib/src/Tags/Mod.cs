@@ -1041,11 +1041,11 @@ namespace SOLLATRA.SeaTag.SeaLib.Tags
             {
                 userConfig.AVTXs = Mod.ATXS;
             }
-            // AVTXd is ushort, so only the upper bound can trigger here. A current above 1000
-            // falls back to 300.
-            if ((userConfig.AVTXd < 0) || (userConfig.AVTXd > 1000))
+            // AVTXd is ushort, so only the upper bound can trigger here. A current above
+            // TX_CURRENT_MAX (1000) falls back to TX_CURRENT_DEFAULT (300).
+            if ((userConfig.AVTXd < 0) || (userConfig.AVTXd > TX_CURRENT_MAX))
             {
-                userConfig.AVTXd = 300;
+                userConfig.AVTXd = TX_CURRENT_DEFAULT;
             }
         }
 
