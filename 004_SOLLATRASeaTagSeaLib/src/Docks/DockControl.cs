@@ -1377,7 +1377,7 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
                     if (_opState == OperationState.DetectTag ||
                         _opState == OperationState.Charging)
                     {
-                        if (newHeart.CapacitorVoltage > 2.2)
+                        if (newHeart.CapacitorVoltage > Tag.minConnectVoltage)
                         {
                             // The four-argument TimeSpan is days, hours, minutes, seconds, so this
                             // sets a 10 second interval.
@@ -1385,9 +1385,9 @@ namespace SOLLATRA.SeaTag.SeaLib.Docks
                             opState = OperationState.ConnectToTag;
                         }
                     }
-                    // At or below 2.2 V, any awake state falls to Charging, including one that was
-                    // just set to ConnectToTag.
-                    if (newHeart.CapacitorVoltage <= 2.2)
+                    // At or below minConnectVoltage (2.2 V), any awake state falls to Charging,
+                    // including one that was just set to ConnectToTag.
+                    if (newHeart.CapacitorVoltage <= Tag.minConnectVoltage)
                         opState = OperationState.Charging;
                     return;
                 }
